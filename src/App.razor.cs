@@ -1,6 +1,5 @@
 using System.Reflection;
 using System.Text.Json;
-using Bridatec.Backup;
 using Blazored.FluentValidation;
 using FluentValidation;
 using Microsoft.AspNetCore.Authorization;
@@ -17,14 +16,11 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.JSInterop;
 using Bridatec.Data.Pocos;
 using Bridatec.Pages.Components;
-using Bridatec.Services.Pocos.Requests;
-using Bridatec.Services.Providers;
 using Bridatec.Shared;
 using Radzen;
 using Radzen.Blazor;
 using Bridatec.Common;
 using Microsoft.Extensions.Localization;
-using Bridatec.Data.Rules;
 
 namespace Bridatec;
 

@@ -10,7 +10,6 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.JSInterop;
 using Bridatec.Common;
 using Bridatec.Common.ServiceResult;
-using Bridatec.Data.Entities;
 using Bridatec.Data.Enums;
 using Bridatec.Data.ReportDal;
 using Bridatec.Data.ViewModels;

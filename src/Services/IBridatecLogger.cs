@@ -14,6 +14,6 @@ namespace Bridatec.Services
         Task Log(QueryException queryException, Guid connectionSourceCodeId, string connectionName, Guid? tenantId, Guid? userId);
         Task Log(AIException aiException, Guid connectionSourceCodeId, string connectionName, Guid? tenantId, Guid? userId);
         Task Log(MailingException mailingException, Guid? tenantId, Guid? userId);
-        Task Log(Exception ex, Guid? tenantId, Guid? userId);
+        Task Log(Exception ex, Guid? tenantId = null, Guid? userId = null);
     }
 }

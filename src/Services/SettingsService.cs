@@ -4,7 +4,6 @@ using MailKit.Security;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.EntityFrameworkCore;
 using MimeKit;
-using Bridatec.Common.Constants;
 using Bridatec.Common.ServiceResult;
 using Bridatec.Data.Models;
 using Bridatec.Data.ViewModels;

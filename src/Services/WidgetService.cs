@@ -6,10 +6,8 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
-using Bridatec.Common.Services;
 using Bridatec.Data;
 using Bridatec.Data.Models;
-using Bridatec.Services.Util;
 
 namespace Bridatec.Services;
 

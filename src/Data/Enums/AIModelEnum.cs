@@ -1,5 +1,4 @@
 using System;
-using Bridatec.Data.Conventions;
 using Bridatec.Data.Enums.Base;
 using System.ComponentModel.DataAnnotations.Schema;
 

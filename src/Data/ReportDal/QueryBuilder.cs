@@ -1,4 +1,3 @@
-using ArmDot.Core;
 using FluentValidation;
 using FluentValidation.Validators;
 using Bridatec.Data.Enums;
@@ -6,7 +5,6 @@ using Bridatec.Data.Pocos;
 using Bridatec.Data.ViewModels;
 using SqlKata;
 using SqlKata.Compilers;
-using Syncfusion.XlsIO.Implementation.XmlSerialization;
 using System.Text.RegularExpressions;
 using static Dapper.SqlMapper;
 using static Bridatec.Data.Enums.Enums;

@@ -1,6 +1,4 @@
 using Microsoft.EntityFrameworkCore;
-using Bridatec.Common.Constants;
-using Bridatec.Data.Constants;
 using Bridatec.Data.Models;
 using Bridatec.Data.ViewModels;
 using System;

@@ -1,5 +1,4 @@
 using Microsoft.EntityFrameworkCore;
-using Bridatec.Data.Constants;
 using Bridatec.Data.Models;
 using System;
 using System.Collections.Generic;

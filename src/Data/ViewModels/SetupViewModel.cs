@@ -1,5 +1,4 @@
 using FluentValidation;
-using Bridatec.Common.Constants;
 using System;
 
 namespace Bridatec.Data.ViewModels

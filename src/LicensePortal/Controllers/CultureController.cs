@@ -7,12 +7,8 @@ using Microsoft.Extensions.Primitives;
 using System.Security.Claims;
 using System.Text.Json;
 using Bridatec.Common;
-using Bridatec.Data.Models.Identity;
 using Bridatec.Utils;
 using System.Text.Json.Serialization;
-using ArmDot.Client;
-using ArmDot.Client.Extensions;
-using ArmDot.Client.Models;
 using Hangfire;
 
 namespace LicensePortal.Controllers;

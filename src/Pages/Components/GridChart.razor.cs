@@ -5,7 +5,6 @@ using Microsoft.JSInterop;
 using Syncfusion.Blazor.Charts;
 using Bridatec.Data;
 using Bridatec.Data.Enums;
-using Bridatec.Data.Implementations;
 using Bridatec.Data.Pocos;
 using System;
 using System.Collections.Generic;

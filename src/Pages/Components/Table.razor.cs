@@ -3,7 +3,6 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Localization;
 using Microsoft.JSInterop;
-using Bridatec.Common.Models;
 using Bridatec.Data;
 using Bridatec.Resources;
 using Bridatec.Resources.Pages.Components;

@@ -4,7 +4,6 @@ using Microsoft.AspNetCore.Mvc.Rendering;
 using Microsoft.Extensions.Localization;
 using Microsoft.Extensions.Options;
 using Microsoft.JSInterop;
-using Bridatec.Pages.Outputs;
 using System.Collections.Generic;
 
 namespace Bridatec.Pages.Settings

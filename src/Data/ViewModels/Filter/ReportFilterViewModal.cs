@@ -1,6 +1,5 @@
 using Microsoft.AspNetCore.Mvc.Rendering;
 using Bridatec.Data.Models;
-using Bridatec.Data.ViewModels.BaseModels;
 using System;
 
 namespace Bridatec.Data.ViewModels.Filter

@@ -6,7 +6,6 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Localization;
 using Microsoft.JSInterop;
 using Bridatec.Common.ServiceResult;
-using Bridatec.Components;
 using Bridatec.Data;
 using Bridatec.Data.Enums;
 using Bridatec.Data.ViewModels;
@@ -36,7 +35,7 @@ public class AskAITestView : ComponentBase
     private List<Data.ViewModels.ReportViewModel> Reports { get; set; } = new();
     private Data.ViewModels.ReportViewModel SelectedReport { get; set; }
     private NonClosableModal Modal { get; set; }
-    private Bridatec.Components.Modal SqlModal { get; set; }
+    private Modal SqlModal { get; set; }
     private string MessagesPostfix { get; set; }
     private string Sql { get; set; }
     private string Prompt { get; set; }

@@ -2,11 +2,6 @@ using System;
 using Microsoft.AspNetCore.Components;
 using Radzen;
 using Syncfusion.Blazor.Data;
-using Syncfusion.Blazor.Notifications;
-using Syncfusion.Blazor.Spinner;
-using Bridatec.Common.Enumerations;
-using Bridatec.Common.JsonModels;
-using Bridatec.Helpers;
 using Blazored.FluentValidation;
 namespace Bridatec.Pages.Components.Report;
 

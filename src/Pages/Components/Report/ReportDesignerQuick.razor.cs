@@ -11,7 +11,6 @@ using Microsoft.JSInterop;
 using Radzen.Blazor;
 using Bridatec.Common.ServiceResult;
 using Bridatec.Data;
-using Bridatec.Data.Dtos;
 using Bridatec.Data.Enums;
 using Bridatec.Data.Pocos;
 using Bridatec.Data.ReportDal;

@@ -10,7 +10,6 @@ using Bridatec.Data;
 using Bridatec.Data.Enums;
 using Bridatec.Data.ReportDal;
 using Bridatec.Data.ViewModels;
-using Bridatec.Extra.Helpers;
 using Bridatec.Pages.Components;
 using Bridatec.Resources;
 using Bridatec.Services;

@@ -7,7 +7,6 @@ using Bridatec.Common.Fingerprint;
 using Bridatec.Common.ServiceResult;
 using Bridatec.Data;
 using Bridatec.Data.Models;
-using Bridatec.Data.Pocos.Enums;
 using Bridatec.Data.ViewModels;
 using Bridatec.Utils;
 

@@ -6,7 +6,6 @@ using MimeKit.Text;
 using OfficeOpenXml;
 using Bridatec.Data.Models;
 using Bridatec.Data.Pocos;
-using Bridatec.Data.Pocos.Enums;
 using Bridatec.Data.ViewModels;
 using Bridatec.Utils;
 
@@ -49,7 +48,7 @@ public class ShareJob : IShareJob
         package.Stream.Position = 0;
         // The bytes are taken before the package is disposed; everything after uses only this
         // array.
-        var excelAsByteArray = await package.GetAsByteArrayAsync();
+        var excelAsByteArray = package.GetAsByteArray();
         package.Dispose();
         
         // The leading timestamp is what CleanShareFolderJob parses to decide expiry, so its format

@@ -1,0 +1,23 @@
+#!/usr/bin/env bash
+# Starts the local PostgreSQL 15 cluster and creates the role and database that
+# src/appsettings.json names, if they are missing.
+set -euo pipefail
+cd "$(dirname "$0")/.."
+
+version=$(pg_lsclusters -h | awk 'NR==1{print $1}')
+cluster=$(pg_lsclusters -h | awk 'NR==1{print $2}')
+if [ -z "$version" ]; then
+  pg_createcluster 15 main
+  version=15 cluster=main
+fi
+pg_ctlcluster "$version" "$cluster" start || true
+
+psql_admin() { su postgres -c "psql -v ON_ERROR_STOP=1 -tAc \"$1\""; }
+for i in $(seq 1 30); do psql_admin "select 1" >/dev/null 2>&1 && break; sleep 1; done
+
+if [ "$(psql_admin "select 1 from pg_roles where rolname='bridatec'")" != "1" ]; then
+  psql_admin "create role bridatec login createdb password 'bridatec'"
+fi
+if [ "$(psql_admin "select 1 from pg_database where datname='bridatec'")" != "1" ]; then
+  psql_admin "create database bridatec owner bridatec"
+fi

@@ -1,0 +1,70 @@
+using System.Globalization;
+using Bridatec.Data;
+using Bridatec.Data.Models;
+using Bridatec.Data.Pocos;
+using Bridatec.Services;
+using Bridatec.Utils;
+using Microsoft.AspNetCore.Localization;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Localization;
+using Radzen;
+using Serilog;
+
+var builder = WebApplication.CreateBuilder(args);
+// Serves the packages' static files (_framework, _content) when run from the build output in any environment.
+builder.WebHost.UseStaticWebAssets();
+
+Log.Logger = new LoggerConfiguration().ReadFrom.Configuration(builder.Configuration).WriteTo.Console().CreateLogger();
+builder.Host.UseSerilog();
+
+builder.Services.Configure<AppSettings>(builder.Configuration.GetSection("AppSettings"));
+var appSettings = builder.Configuration.GetSection("AppSettings").Get<AppSettings>() ?? new AppSettings();
+
+builder.Services.AddRazorPages();
+builder.Services.AddServerSideBlazor();
+builder.Services.AddControllers();
+builder.Services.AddRadzenComponents();
+builder.Services.AddMemoryCache();
+builder.Services.AddHttpContextAccessor();
+builder.Services.AddDistributedMemoryCache();
+builder.Services.AddSession();
+
+builder.Services.AddLocalization();
+builder.Services.AddSingleton<IStringLocalizerFactory, BridatecLocalizerFactory>();
+
+builder.Services.AddDbContextFactory<ApplicationDbContext>(options => options.UseNpgsql(builder.Configuration.GetConnectionString("DefaultConnection")));
+builder.Services.AddAutoMapper(cfg => cfg.AddProfile<MapperProfile>());
+
+builder.Services.AddSingleton<IBridatecLogger, BridatecLogger>();
+builder.Services.AddSingleton<ICultureHandler, CultureHandler>();
+builder.Services.AddSingleton<ICodelistService, CodelistService>();
+builder.Services.AddScoped<IWidgetService, WidgetService>();
+
+var app = builder.Build();
+
+var supportedCultures = new[] { new CultureInfo("en-US"), new CultureInfo("tr-TR") };
+app.UseStaticFiles();
+app.UseRequestLocalization(new RequestLocalizationOptions
+{
+    DefaultRequestCulture = new RequestCulture(string.IsNullOrWhiteSpace(appSettings.DefaultCulture) ? "en-US" : appSettings.DefaultCulture),
+    SupportedCultures = supportedCultures,
+    SupportedUICultures = supportedCultures
+});
+app.UseMiddleware<IPFilter>();
+app.UseMiddleware<ErrorHandler>("/");
+app.UseRouting();
+app.UseSession();
+app.UseAuthentication();
+app.UseAuthorization();
+
+app.MapControllers();
+app.MapControllerRoute("default", "{controller}/{action}/{id?}");
+app.MapRazorPages();
+app.MapBlazorHub();
+app.MapFallbackToPage("/_Host");
+
+app.Run();
+
+public partial class Program
+{
+}
