@@ -1,9 +1,12 @@
 using System.Globalization;
+using Bridatec.Common;
 using Bridatec.Data;
 using Bridatec.Data.Models;
 using Bridatec.Data.Pocos;
 using Bridatec.Services;
 using Bridatec.Utils;
+using Bridatec.Utils.Identity;
+using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.Localization;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Localization;
@@ -34,6 +37,34 @@ builder.Services.AddSingleton<IStringLocalizerFactory, BridatecLocalizerFactory>
 
 builder.Services.AddDbContextFactory<ApplicationDbContext>(options => options.UseNpgsql(builder.Configuration.GetConnectionString("DefaultConnection")));
 builder.Services.AddAutoMapper(cfg => cfg.AddProfile<MapperProfile>());
+builder.Services.AddScoped<IApplicationDbContextInitializer, ApplicationDbContextInitializer>();
+
+// Sign-in. The password policy asks no more than the Users form's validator: six characters.
+builder.Services.AddIdentity<User, IdentityRole<Guid>>(options =>
+    {
+        options.Password.RequiredLength = 6;
+        options.Password.RequireDigit = false;
+        options.Password.RequireLowercase = false;
+        options.Password.RequireUppercase = false;
+        options.Password.RequireNonAlphanumeric = false;
+        options.User.RequireUniqueEmail = false;
+    })
+    .AddEntityFrameworkStores<ApplicationDbContext>()
+    .AddDefaultTokenProviders()
+    .AddDefaultUI()
+    .AddSignInManager<BridatecSignInManager>()
+    .AddClaimsPrincipalFactory<BridatecClaimsPrincipalFactory>();
+builder.Services.ConfigureApplicationCookie(options =>
+{
+    options.LoginPath = "/Identity/Account/Login";
+    options.LogoutPath = "/Identity/Account/Logout";
+    options.AccessDeniedPath = "/Identity/Account/AccessDenied";
+    options.Cookie.SecurePolicy = CookieSecurePolicy.SameAsRequest;
+});
+builder.Services.AddAuthorization(options => options.AddPolicy("AdminOnly", policy => policy.RequireClaim(Constants.IsTenantAdmin, true.ToString())));
+builder.Services.Configure<FirstTenantSettings>(builder.Configuration.GetSection("FirstTenant"));
+builder.Services.AddScoped<FirstTenantInitializer>();
+builder.Services.AddScoped<IIdentityHandler, IdentityHandler>();
 
 builder.Services.AddSingleton<IBridatecLogger, BridatecLogger>();
 builder.Services.AddSingleton<ICultureHandler, CultureHandler>();
@@ -41,6 +72,12 @@ builder.Services.AddSingleton<ICodelistService, CodelistService>();
 builder.Services.AddScoped<IWidgetService, WidgetService>();
 
 var app = builder.Build();
+
+using (var scope = app.Services.CreateScope())
+{
+    scope.ServiceProvider.GetRequiredService<IApplicationDbContextInitializer>().Initialize();
+    await scope.ServiceProvider.GetRequiredService<FirstTenantInitializer>().Initialize();
+}
 
 var supportedCultures = new[] { new CultureInfo("en-US"), new CultureInfo("tr-TR") };
 app.UseStaticFiles();

@@ -1,13 +1,12 @@
-using Microsoft.AspNetCore.Mvc.Testing;
 using Xunit;
 
 namespace Bridatec.Tests;
 
-public class HostTests : IClassFixture<WebApplicationFactory<Program>>
+public class HostTests : IClassFixture<BridatecFactory>
 {
-    private readonly WebApplicationFactory<Program> _factory;
+    private readonly BridatecFactory _factory;
 
-    public HostTests(WebApplicationFactory<Program> factory)
+    public HostTests(BridatecFactory factory)
     {
         _factory = factory;
     }

@@ -1,0 +1,44 @@
+using Bridatec.Data.Models;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using Npgsql;
+
+namespace Bridatec.Tests;
+
+/// <summary>
+/// Starts the program on a database of its own, created empty on the local PostgreSQL and dropped
+/// when the factory is disposed.
+/// </summary>
+public class BridatecFactory : WebApplicationFactory<Program>
+{
+    public const string Server = "Host=localhost;Port=5432;Username=bridatec;Password=bridatec";
+
+    public string DatabaseName { get; } = "bridatec_test_" + Guid.NewGuid().ToString("N")[..12];
+
+    public string ConnectionString => $"{Server};Database={DatabaseName}";
+
+    public Dictionary<string, string> Settings { get; } = new();
+
+    protected override void ConfigureWebHost(IWebHostBuilder builder)
+    {
+        builder.UseSetting("ConnectionStrings:DefaultConnection", ConnectionString);
+        foreach (var setting in Settings)
+            builder.UseSetting(setting.Key, setting.Value);
+    }
+
+    public IServiceScope Scope() => Services.CreateScope();
+
+    public ApplicationDbContext CreateContext() => Services.GetRequiredService<IDbContextFactory<ApplicationDbContext>>().CreateDbContext();
+
+    protected override void Dispose(bool disposing)
+    {
+        base.Dispose(disposing);
+        NpgsqlConnection.ClearAllPools();
+        using var connection = new NpgsqlConnection(Server + ";Database=postgres");
+        connection.Open();
+        using var command = new NpgsqlCommand($"DROP DATABASE IF EXISTS \"{DatabaseName}\" WITH (FORCE)", connection);
+        command.ExecuteNonQuery();
+    }
+}
