@@ -1,9 +1,12 @@
 using System.Globalization;
 using Bridatec.Common;
+using Bridatec.Common.Fingerprint;
 using Bridatec.Data;
 using Bridatec.Data.Models;
 using Bridatec.Data.Pocos;
 using Bridatec.Services;
+using Bridatec.Stubs;
+using FluentValidation;
 using Bridatec.Utils;
 using Bridatec.Utils.Identity;
 using Microsoft.AspNetCore.Identity;
@@ -66,6 +69,11 @@ builder.Services.Configure<FirstTenantSettings>(builder.Configuration.GetSection
 builder.Services.AddScoped<FirstTenantInitializer>();
 builder.Services.AddScoped<IIdentityHandler, IdentityHandler>();
 
+builder.Services.AddValidatorsFromAssemblyContaining<MapperProfile>(ServiceLifetime.Transient);
+
+builder.Services.AddSingleton<IFingerprintGenerator, FingerprintGenerator>();
+builder.Services.AddScoped<ILicenseHandler, LicenseHandler>();
+builder.Services.AddScoped<ISaasService, SaasService>();
 builder.Services.AddSingleton<IBridatecLogger, BridatecLogger>();
 builder.Services.AddSingleton<ICultureHandler, CultureHandler>();
 builder.Services.AddSingleton<ICodelistService, CodelistService>();
