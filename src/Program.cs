@@ -78,6 +78,13 @@ builder.Services.AddSingleton<IBridatecLogger, BridatecLogger>();
 builder.Services.AddSingleton<ICultureHandler, CultureHandler>();
 builder.Services.AddSingleton<ICodelistService, CodelistService>();
 builder.Services.AddScoped<IWidgetService, WidgetService>();
+builder.Services.AddScoped<IToastService, ToastService>();
+builder.Services.AddScoped<IUserService, UserService>();
+builder.Services.AddScoped<ITagService, TagService>();
+builder.Services.AddScoped<ISettingsService, SettingsService>();
+builder.Services.AddScoped<IReportParameterService, ReportParameterService>();
+builder.Services.AddScoped<IUserDefinedReportService, UserDefinedReportService>();
+builder.Services.AddScoped<IEmailSender, EmailSender>();
 
 var app = builder.Build();
 

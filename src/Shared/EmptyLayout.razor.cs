@@ -54,6 +54,9 @@ public class EmptyLayout : LayoutComponentBase, IDisposable
         builder.AddMarkupContent(1, "\r\n");
         builder.OpenComponent<RadzenDialog>(2);
         builder.CloseComponent();
+        // Toasts of the widget pages need their own host: this layout has no RadzenComponents.
+        builder.OpenComponent<RadzenNotification>(100);
+        builder.CloseComponent();
         builder.AddMarkupContent(3, "\r\n");
         builder.AddMarkupContent(4, "<style>\r\n    body, html { overflow: auto !important; }\r\n</style>\r\n");
         builder.OpenElement(5, "div");
@@ -139,6 +142,7 @@ public class EmptyLayout : LayoutComponentBase, IDisposable
         if (firstRender)
         {
             _licenseValid = await LicenseHandler.CheckLicense(licenseInfo);
+            StateHasChanged();
         }
     }
 
@@ -154,6 +158,7 @@ public class EmptyLayout : LayoutComponentBase, IDisposable
     private async void LocationChanged(object sender, LocationChangedEventArgs e)
     {
         _licenseValid = await LicenseHandler.CheckLicense(licenseInfo);
+        await InvokeAsync(StateHasChanged);
     }
 
     void IDisposable.Dispose()

@@ -74,7 +74,7 @@ public partial class AddTag
     {
         // Uses the browser's blocking confirm dialog; cancelling leaves the tag and the modal
         // untouched.
-        var confirm = await JSRuntime.InvokeAsync<bool>("confirm", A["Confirm"]);
+        var confirm = await JSRuntime.InvokeAsync<bool>("confirm", A["Confirm"].Value);
 
         if (!confirm)
         {

@@ -52,8 +52,9 @@ public class RedirectToLogin : ComponentBase
         // Authenticated users are left on the page and nothing is rendered or changed.
         if (!user.Identity.IsAuthenticated)
         {
-            // The current address relative to the app base, sent back as returnUrl after sign-in.
-            // It is empty at the app root, so no parameter is added then.
+            // The current address relative to the app base, sent back rooted as returnUrl after
+            // sign-in, which accepts only local paths. It is empty at the app root, so no parameter
+            // is added then.
             var returnUrl = nav.ToBaseRelativePath(nav.Uri);
             if (string.IsNullOrWhiteSpace(returnUrl))
             {
@@ -63,7 +64,7 @@ public class RedirectToLogin : ComponentBase
             }
             else
             {
-                nav.NavigateTo($"{baseUrl}Identity/Account/Login?returnUrl=" + returnUrl, true);
+                nav.NavigateTo($"{baseUrl}Identity/Account/Login?returnUrl=" + Uri.EscapeDataString(baseUrl + returnUrl), true);
             }
         }
     }

@@ -139,7 +139,7 @@ namespace Bridatec.Pages.Settings
         {
             // This uses the browser's confirm dialog. A false answer returns before any service
             // call, so nothing is deleted.
-            bool confirm = await JSRuntime.InvokeAsync<bool>("confirm", A["Confirm"]);
+            bool confirm = await JSRuntime.InvokeAsync<bool>("confirm", A["Confirm"].Value);
             if (!confirm)
             {
                 return;
@@ -197,7 +197,7 @@ namespace Bridatec.Pages.Settings
             // just cancelled, with no confirmation and no service call.
             if (UserParameters.Contains(vm))
             {
-                bool confirm = await JSRuntime.InvokeAsync<bool>("confirm", A["Confirm"]);
+                bool confirm = await JSRuntime.InvokeAsync<bool>("confirm", A["Confirm"].Value);
                 if (!confirm)
                 {
                     // Declining the confirmation cancels the row edit instead of leaving the row
