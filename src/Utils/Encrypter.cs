@@ -15,7 +15,8 @@ public class Encrypter<T>: IEncrypter<T>
     public Encrypter(IWebHostEnvironment webHostEnvironment)
     {
         _webHostEnvironment = webHostEnvironment;
-        var assembly = Assembly.GetEntryAssembly();
+        // The key pair is embedded in this assembly, which is also loaded under a test host.
+        var assembly = typeof(Encrypter<T>).Assembly;
         var resourceName = assembly.GetManifestResourceNames()
             .Single(str => str.EndsWith(".priv.key"));
 
