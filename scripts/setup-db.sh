@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
 # Starts the local PostgreSQL 15 cluster and creates the role and database that
-# src/appsettings.json names, if they are missing.
+# src/appsettings.json names, and the sample report database bridatec_sample, if they are missing.
 set -euo pipefail
 cd "$(dirname "$0")/.."
 
@@ -20,4 +20,8 @@ if [ "$(psql_admin "select 1 from pg_roles where rolname='bridatec'")" != "1" ];
 fi
 if [ "$(psql_admin "select 1 from pg_database where datname='bridatec'")" != "1" ]; then
   psql_admin "create database bridatec owner bridatec"
+fi
+if [ "$(psql_admin "select 1 from pg_database where datname='bridatec_sample'")" != "1" ]; then
+  psql_admin "create database bridatec_sample owner bridatec"
+  PGPASSWORD=bridatec psql -h localhost -U bridatec -d bridatec_sample -v ON_ERROR_STOP=1 -q -f scripts/sample-db.sql
 fi

@@ -1,4 +1,7 @@
+using System.Security.Claims;
 using Bridatec.Data.Models;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.EntityFrameworkCore;
@@ -29,6 +32,22 @@ public class BridatecFactory : WebApplicationFactory<Program>
     }
 
     public IServiceScope Scope() => Services.CreateScope();
+
+    public const string OwnerEmail = "owner@example.com";
+
+    /// <summary>
+    /// A scope whose requests run as the given user (the owner by default), signed in the way the
+    /// sign-in page signs users in. Synchronous, so that the request it sets flows to the caller.
+    /// </summary>
+    public IServiceScope SignedInScope(string userName = OwnerEmail)
+    {
+        var scope = Services.CreateScope();
+        var signInManager = scope.ServiceProvider.GetRequiredService<SignInManager<User>>();
+        var user = signInManager.UserManager.FindByNameAsync(userName).GetAwaiter().GetResult();
+        ClaimsPrincipal principal = signInManager.CreateUserPrincipalAsync(user).GetAwaiter().GetResult();
+        scope.ServiceProvider.GetRequiredService<IHttpContextAccessor>().HttpContext = new DefaultHttpContext { User = principal, RequestServices = scope.ServiceProvider };
+        return scope;
+    }
 
     public ApplicationDbContext CreateContext() => Services.GetRequiredService<IDbContextFactory<ApplicationDbContext>>().CreateDbContext();
 
