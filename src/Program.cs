@@ -8,6 +8,7 @@ using Bridatec.Data.ReportDal;
 using Bridatec.Services;
 using Bridatec.Stubs;
 using FluentValidation;
+using Hangfire;
 using Bridatec.Utils;
 using Bridatec.Utils.Identity;
 using Microsoft.AspNetCore.Identity;
@@ -84,12 +85,22 @@ builder.Services.AddScoped<IUserService, UserService>();
 builder.Services.AddScoped<IConnectionService, ConnectionService>();
 builder.Services.AddScoped<IQueryService, QueryService>();
 builder.Services.AddScoped<ReportDataAccess>();
+builder.Services.AddScoped<IReportService, ReportService>();
+builder.Services.AddScoped<IEmailReportService, EmailReportService>();
+builder.Services.AddScoped<ISetupService, SetupService>();
 builder.Services.AddScoped<DatabaseReader>();
 builder.Services.AddScoped<ITagService, TagService>();
 builder.Services.AddScoped<ISettingsService, SettingsService>();
 builder.Services.AddScoped<IReportParameterService, ReportParameterService>();
 builder.Services.AddScoped<IUserDefinedReportService, UserDefinedReportService>();
 builder.Services.AddScoped<IEmailSender, EmailSender>();
+
+// Background jobs, in memory: the recurring ones are registered again at each start.
+builder.Services.AddHangfire(configuration => configuration
+    .UseSimpleAssemblyNameTypeSerializer()
+    .UseRecommendedSerializerSettings()
+    .UseInMemoryStorage());
+builder.Services.AddHangfireServer();
 
 var app = builder.Build();
 

@@ -97,3 +97,13 @@ window.setAiStep = function (n) { setAiStepState(n, true); };
 window.clearAiSteps = function () {
     [3, 4, 5].forEach(function (n) { setAiStepState(n, false); });
 };
+
+// Saves base64 content as a file in the browser.
+window.downloadFile = function (fileName, contentType, base64) {
+    var link = document.createElement('a');
+    link.href = 'data:' + contentType + ';base64,' + base64;
+    link.download = fileName;
+    document.body.appendChild(link);
+    link.click();
+    link.remove();
+};

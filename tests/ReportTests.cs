@@ -1,0 +1,157 @@
+using System.Text.Json;
+using Bridatec.Common;
+using Bridatec.Common.ServiceResult;
+using Bridatec.Data.ViewModels;
+using Bridatec.Data.ViewModels.Filter;
+using Bridatec.Services;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+using static Bridatec.Data.Enums.Enums;
+
+namespace Bridatec.Tests;
+
+public class ReportTests : IClassFixture<BridatecFactory>
+{
+    private readonly BridatecFactory _factory;
+
+    public ReportTests(BridatecFactory factory)
+    {
+        _factory = factory;
+    }
+
+    private static async Task<Guid> SampleConnection(IServiceProvider services)
+        => (await services.GetRequiredService<IConnectionService>().Save(ConnectionTests.SampleDatabase())).Result.Id.Value;
+
+    private static async Task<ReportViewModel> SaveQuickReport(IServiceProvider services, string name, Action<QuickReportViewModel> change = null)
+    {
+        var connectionId = await SampleConnection(services);
+        var tag = await services.GetRequiredService<ITagService>().Save(new TagViewModel { TagName = "sales", Color = "#ff0000" });
+        var quick = new QuickReportViewModel
+        {
+            Name = name,
+            DataServeTypeCodeId = DataServeType.Dashboard.Id,
+            ConnectionId = connectionId,
+            TagIds = new List<Guid?> { tag.Result.Id },
+            DashboardReport = new DashboardReportViewModel
+            {
+                DashboardSections = { new DashboardSectionViewModel { SectionName = "Orders", Query = "select * from orders", ConnectionId = connectionId, ReportComponentTypeCodeId = ReportComponentType.GridClientside.Id } }
+            }
+        };
+        change?.Invoke(quick);
+        var saved = await services.GetRequiredService<IReportService>().Save(quick);
+        Assert.Equal(ServiceResultStatusEnum.Success, saved.Status);
+        return saved.Result;
+    }
+
+    private async Task<string> CreateUser(string email)
+    {
+        using var scope = _factory.SignedInScope();
+        var saved = await scope.ServiceProvider.GetRequiredService<IUserService>().Save(new UserViewModel { Email = email, NameSurname = "Plain User", Password = "secret1", IsActive = true });
+        Assert.Equal(ServiceResultStatusEnum.Ok, saved.Status);
+        return email;
+    }
+
+    [Fact]
+    public async Task AQuickReportReadsBackForEditingAndListsInItsCategoryAndFavourites()
+    {
+        using var scope = _factory.SignedInScope();
+        var reports = scope.ServiceProvider.GetRequiredService<IReportService>();
+        var ownerId = (await scope.ServiceProvider.GetRequiredService<IUserService>().GetCurrentUser()).Id;
+        var saved = await SaveQuickReport(scope.ServiceProvider, "Quick orders", x => { x.AreAllUsersHavePermission = false; x.UserIds = new List<Guid?> { ownerId }; });
+
+        var edit = await reports.GetReport(saved.Id.Value, true);
+
+        Assert.Equal(ServiceResultStatusEnum.OK, edit.Status);
+        var section = Assert.Single(edit.Result.DashboardReport.DashboardSections);
+        Assert.Equal("select * from orders", section.Query);
+        Assert.NotNull(section.ConnectionId);
+        Assert.Single(edit.Result.TagIds);
+        Assert.Equal(new[] { ownerId }, edit.Result.UserIds);
+
+        Assert.Contains(await reports.GetList(new ReportFilterViewModal { DataServeTypeCodeId = DataServeType.Dashboard.Id }), x => x.Id == saved.Id);
+        Assert.DoesNotContain(await reports.GetList(new ReportFilterViewModal { DataServeTypeCodeId = DataServeType.AI.Id }), x => x.Id == saved.Id);
+        Assert.DoesNotContain(await reports.GetList(new ReportFilterViewModal { DataServeTypeCodeId = Constants.FavoritesGuid }), x => x.Id == saved.Id);
+
+        Assert.True((await reports.SetFollowingState(saved.Id.Value)).Result);
+        Assert.Contains(await reports.GetList(new ReportFilterViewModal { DataServeTypeCodeId = Constants.FavoritesGuid }), x => x.Id == saved.Id && x.IsInFollowList);
+        Assert.False((await reports.SetFollowingState(saved.Id.Value)).Result);
+        Assert.DoesNotContain(await reports.GetList(new ReportFilterViewModal { DataServeTypeCodeId = Constants.FavoritesGuid }), x => x.Id == saved.Id);
+    }
+
+    [Fact]
+    public async Task AUserWhoIsNotAdminSeesOnlyPublishedReportsSharedWithThem()
+    {
+        var user = await CreateUser("viewer@example.com");
+        Guid open, unpublished, notShared;
+        using (var owner = _factory.SignedInScope())
+        {
+            open = (await SaveQuickReport(owner.ServiceProvider, "Open to all")).Id.Value;
+            var report = await SaveQuickReport(owner.ServiceProvider, "Draft");
+            report.IsPublished = false;
+            unpublished = (await owner.ServiceProvider.GetRequiredService<IReportService>().Save(report)).Result.Id.Value;
+            notShared = (await SaveQuickReport(owner.ServiceProvider, "Private", x => x.AreAllUsersHavePermission = false)).Id.Value;
+        }
+
+        using var scope = _factory.SignedInScope(user);
+        var reports = scope.ServiceProvider.GetRequiredService<IReportService>();
+
+        Assert.Equal(ServiceResultStatusEnum.Success, (await reports.GetReport(open, false)).Status);
+        Assert.Equal(ServiceResultStatusEnum.Error, (await reports.GetReport(unpublished, false)).Status);
+        Assert.Equal(ServiceResultStatusEnum.Error, (await reports.GetReport(notShared, false)).Status);
+        var listed = (await reports.GetList(new ReportFilterViewModal())).Select(x => x.Id).ToList();
+        Assert.Contains(open, listed);
+        Assert.DoesNotContain(unpublished, listed);
+        Assert.DoesNotContain(notShared, listed);
+    }
+
+    [Fact]
+    public async Task ExportCopyAndDeleteKeepReportsApart()
+    {
+        using var scope = _factory.SignedInScope();
+        var reports = (ReportService)scope.ServiceProvider.GetRequiredService<IReportService>();
+        var saved = await SaveQuickReport(scope.ServiceProvider, "To export");
+
+        var imported = JsonSerializer.Deserialize<ReportViewModel>(await reports.ExportJson(saved.Id.Value));
+        Assert.Null(imported.Id);
+        Assert.Equal("To export", imported.Name);
+        Assert.Equal("select * from orders", imported.DashboardReport.DashboardSections.Single().Query);
+        imported.DashboardReport.DashboardSections.Single().ConnectionId = saved.DashboardReport.DashboardSections.Single().ConnectionId;
+        var importedSaved = await reports.Save(imported);
+        Assert.NotEqual(saved.Id, importedSaved.Result.Id);
+
+        Assert.Equal(ServiceResultStatusEnum.Success, (await reports.CopyReport(new CopyReportViewModel { ReportId = saved.Id.Value, Name = "The copy" })).Status);
+        var copy = (await reports.GetList(new ReportFilterViewModal { Name = "The copy" })).Single();
+        var original = (await reports.GetReport(saved.Id.Value, true)).Result;
+        var copied = (await reports.GetReport(copy.Id.Value, true)).Result;
+        Assert.NotEqual(original.DashboardReport.DashboardSections.Single().Id, copied.DashboardReport.DashboardSections.Single().Id);
+        await reports.SaveSectionQuery(copied.DashboardReport.DashboardSections.Single().Id.Value, "select 1");
+        Assert.Equal("select * from orders", (await reports.GetReport(saved.Id.Value, true)).Result.DashboardReport.DashboardSections.Single().Query);
+
+        await reports.Delete(saved.Id.Value);
+
+        Assert.DoesNotContain(await reports.GetList(new ReportFilterViewModal()), x => x.Id == saved.Id);
+        Assert.Contains(await reports.GetList(new ReportFilterViewModal()), x => x.Id == copy.Id);
+    }
+
+    [Fact]
+    public async Task FirstRunSetupAddsTheSampleConnectionsAndReports()
+    {
+        using var scope = _factory.SignedInScope();
+        var setup = scope.ServiceProvider.GetRequiredService<ISetupService>();
+        Assert.False(await setup.IsSetup());
+
+        await setup.SetupSampleConnections();
+        await setup.SetupSampleReports();
+        await setup.CompleteSetup();
+
+        Assert.True(await setup.IsSetup());
+        var connections = await scope.ServiceProvider.GetRequiredService<IConnectionService>().GetList();
+        var sample = connections.Single(x => x.IsSample && x.ConnectionSourceTypeCodeId == ConnectionSourceType.Database.Id);
+        Assert.Single(connections, x => x.IsSample && x.ConnectionSourceTypeCodeId == ConnectionSourceType.AI.Id);
+        var reports = await scope.ServiceProvider.GetRequiredService<IReportService>().GetList(new ReportFilterViewModal());
+        Assert.Contains(reports, x => x.Name == "Sales by order");
+        Assert.Contains(reports, x => x.Name == "Ask the sample database");
+        var rows = await scope.ServiceProvider.GetRequiredService<IQueryService>().RunQuery(sample.Id.Value, "select * from customers");
+        Assert.Equal(8, rows.Count);
+    }
+}
