@@ -6,6 +6,8 @@ using Bridatec.Data.Models;
 using Bridatec.Data.Pocos;
 using Bridatec.Data.ReportDal;
 using Bridatec.Services;
+using Bridatec.Services.BackgroundJobs;
+using Bridatec.Services.BackgroundJobs.Jobs;
 using Bridatec.Stubs;
 using FluentValidation;
 using Hangfire;
@@ -16,6 +18,7 @@ using Microsoft.AspNetCore.Localization;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Localization;
 using Radzen;
+using Microsoft.Extensions.FileProviders;
 using Serilog;
 
 var builder = WebApplication.CreateBuilder(args);
@@ -88,6 +91,12 @@ builder.Services.AddScoped<ReportDataAccess>();
 builder.Services.AddScoped<IReportService, ReportService>();
 builder.Services.AddScoped<IEmailReportService, EmailReportService>();
 builder.Services.AddScoped<ISetupService, SetupService>();
+builder.Services.AddScoped<ICachingService, CachingService>();
+builder.Services.AddScoped<IDashboardService, DashboardService>();
+builder.Services.AddScoped<IShareJob, ShareJob>();
+builder.Services.AddScoped<ICleanShareFolderJob, CleanShareFolderJob>();
+builder.Services.AddScoped<ICheckSaasLicenseJob, CheckSaasLicenseJob>();
+builder.Services.AddScoped<IInitializeScheduledJobs, InitializeScheduledJobs>();
 builder.Services.AddScoped<DatabaseReader>();
 builder.Services.AddScoped<ITagService, TagService>();
 builder.Services.AddScoped<ISettingsService, SettingsService>();
@@ -108,10 +117,18 @@ using (var scope = app.Services.CreateScope())
 {
     scope.ServiceProvider.GetRequiredService<IApplicationDbContextInitializer>().Initialize();
     await scope.ServiceProvider.GetRequiredService<FirstTenantInitializer>().Initialize();
+    // Resolving the job client sets the job storage that the static Hangfire API uses.
+    scope.ServiceProvider.GetRequiredService<IBackgroundJobClient>();
+    scope.ServiceProvider.GetRequiredService<IInitializeScheduledJobs>().Init();
 }
+
+// Uploaded images, and the shared workbooks that ShareJob writes beside the program.
+Directory.CreateDirectory(Path.Combine(app.Environment.WebRootPath, "upload"));
+var shareFolder = Directory.CreateDirectory(Path.Combine(AppContext.BaseDirectory, "wwwroot", "share")).FullName;
 
 var supportedCultures = new[] { new CultureInfo("en-US"), new CultureInfo("tr-TR") };
 app.UseStaticFiles();
+app.UseStaticFiles(new StaticFileOptions { FileProvider = new PhysicalFileProvider(shareFolder), RequestPath = "/share" });
 app.UseRequestLocalization(new RequestLocalizationOptions
 {
     DefaultRequestCulture = new RequestCulture(string.IsNullOrWhiteSpace(appSettings.DefaultCulture) ? "en-US" : appSettings.DefaultCulture),

@@ -27,7 +27,7 @@ namespace Bridatec.Api
                 {
                     file.CopyTo(fileStream);
 
-                    var url = Url.Content("~/uploads/" + newFileName);
+                    var url = Url.Content("~/upload/" + newFileName);
 
                     return Ok(new ServiceResult<string>(url));
                 }
