@@ -420,7 +420,7 @@ public class ReportDesigner : ComponentBase
         builder.OpenRegion(sequence);
         builder.OpenComponent<RadzenDropDown<TValue>>(0);
         builder.AddComponentParameter(1, "Placeholder", placeholder);
-        builder.AddComponentParameter(2, "AllowClearing", true);
+        builder.AddComponentParameter(2, "AllowClear", true);
         builder.AddComponentParameter(3, "AllowFiltering", true);
         builder.AddComponentParameter(4, "FilterCaseSensitivity", FilterCaseSensitivity.CaseInsensitive);
         builder.AddComponentParameter(5, "Multiple", multiple);
@@ -593,7 +593,7 @@ public class ReportDesigner : ComponentBase
         else
         {
             // ReportId must parse as a GUID, because Guid.Parse throws on any other route value.
-            var result = await ReportService.GetReport(Guid.Parse(ReportId));
+            var result = await ReportService.GetReport(Guid.Parse(ReportId), true);
 
             if (result.Status == ServiceResultStatusEnum.OK)
             {

@@ -188,6 +188,7 @@ namespace Bridatec.Services
                 }
                 else
                     _mapper.Map(vm.AIReport, report.AIReport);
+                report.AIReport.TokenCount = Integrations.PromptGenerator.CountTokens(report.AIReport.Prompt);
             }
             else if (vm.DataServeTypeCodeId == DataServeType.Dashboard.Id && vm.DashboardReport != null)
             {

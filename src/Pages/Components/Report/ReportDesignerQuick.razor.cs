@@ -323,7 +323,7 @@ public class ReportDesignerQuick : ComponentBase
             // dialog.
             if (Model.DataServeTypeCodeId == DataServeType.AI.Id)
             {
-                NavigationManager.NavigateTo($"/reportdesignerai", true);
+                NavigationManager.NavigateTo($"/reportdesigner", true);
                 return;
             }
             if (Model.DataServeTypeCodeId == DataServeType.Email.Id)
