@@ -714,7 +714,7 @@ namespace Bridatec.Pages
                     builder.AddAttribute(483, "class", "form-label required");
                     builder.AddContent(484, A["TestUser"].Value);
                     builder.CloseElement();
-                    builder.OpenComponent<RadzenDropDown<string>>(486);
+                    builder.OpenComponent<RadzenDropDown<Guid?>>(486);
                     builder.AddAttribute(487, "AllowClear", true);
                     builder.AddAttribute(488, "Class", "w-100");
                     builder.AddAttribute(489, "Placeholder", A["Choose"].Value);
@@ -722,9 +722,10 @@ namespace Bridatec.Pages
                     builder.AddAttribute(491, "ValueProperty", "Id");
                     builder.AddAttribute(492, "TextProperty", "NameSurname");
                     builder.AddAttribute(493, "Change", EventCallback.Factory.Create<object>(this, OnTestUserChangeChange));
-                    builder.AddAttribute(494, "Value", _selectedReport.TestUserId);
-                    builder.AddAttribute(495, "ValueChanged", EventCallback.Factory.Create<string>(this, value => _selectedReport.TestUserId = value));
-                    builder.AddAttribute(496, "ValueExpression", (Expression<Func<string>>)(() => _selectedReport.TestUserId));
+                    // The users' Id is a Guid, kept on the report as text.
+                    builder.AddAttribute(494, "Value", TestUserGuid);
+                    builder.AddAttribute(495, "ValueChanged", EventCallback.Factory.Create<Guid?>(this, value => TestUserGuid = value));
+                    builder.AddAttribute(496, "ValueExpression", (Expression<Func<Guid?>>)(() => TestUserGuid));
                     builder.CloseComponent();
                     builder.OpenElement(498, "small");
                     builder.AddAttribute(499, "class", "form-text text-muted");
@@ -1012,6 +1013,12 @@ namespace Bridatec.Pages
         #endregion
 
         #region Parameter
+
+        private Guid? TestUserGuid
+        {
+            get => Guid.TryParse(_selectedReport.TestUserId, out var id) ? id : null;
+            set => _selectedReport.TestUserId = value?.ToString();
+        }
 
         private async Task OnTestUserChangeChange(object id)
         {

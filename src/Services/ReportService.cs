@@ -168,7 +168,8 @@ namespace Bridatec.Services
             report.TenantId = tenantId.Value;
             report.DateModified = vm.Id.HasValue ? DateTime.Now : null;
 
-            var userIds = vm.AreAllUsersHavePermission ? new List<Guid>() : vm.UserIds.Where(x => x.HasValue).Select(x => x.Value).ToList();
+            // An e-mail report's users are its recipients, whatever its permission setting.
+            var userIds = vm.AreAllUsersHavePermission && vm.DataServeTypeCodeId != DataServeType.Email.Id ? new List<Guid>() : vm.UserIds.Where(x => x.HasValue).Select(x => x.Value).ToList();
             report.Users.Clear();
             foreach (var user in await context.User.Where(x => userIds.Contains(x.Id) && x.TenantId == tenantId).ToListAsync())
                 report.Users.Add(user);
