@@ -1,0 +1,91 @@
+using Bridatec.Common;
+using Bridatec.Common.ServiceResult;
+using Bridatec.Data.Models;
+using Bridatec.Data.ViewModels;
+using Bridatec.Services;
+using FluentValidation;
+using Microsoft.AspNetCore.Identity;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Localization;
+using Xunit;
+
+namespace Bridatec.Tests;
+
+/// <summary>The program in its SaaS mode, where the tenant owner can't be edited.</summary>
+public class NotTruncatedFactory : BridatecFactory
+{
+    public NotTruncatedFactory()
+    {
+        Settings["AppSettings:Truncate"] = "false";
+    }
+}
+
+public class SettingsTests : IClassFixture<NotTruncatedFactory>
+{
+    private readonly NotTruncatedFactory _factory;
+
+    public SettingsTests(NotTruncatedFactory factory)
+    {
+        _factory = factory;
+    }
+
+    [Fact]
+    public async Task UsersAreCreatedAsAdminsRefusedBadPasswordsAndDeletedForGood()
+    {
+        using var scope = _factory.SignedInScope();
+        var users = scope.ServiceProvider.GetRequiredService<IUserService>();
+        var signIn = scope.ServiceProvider.GetRequiredService<SignInManager<User>>();
+
+        var weak = await users.Save(new UserViewModel { Email = "weak@example.com", NameSurname = "Weak", Password = "123", IsActive = true });
+        Assert.Equal(ServiceResultStatusEnum.Error, weak.Status);
+        Assert.Contains("at least 6 characters", weak.Message);
+
+        var admin = (await users.Save(new UserViewModel { Email = "admin2@example.com", NameSurname = "Second Admin", Password = "secret1", IsActive = true, IsTenantAdmin = true })).Result;
+        Assert.True(admin.IsTenantAdmin);
+        var stored = await signIn.UserManager.FindByNameAsync("admin2@example.com");
+        Assert.True((await signIn.CheckPasswordSignInAsync(stored, "secret1", false)).Succeeded);
+        Assert.Contains(await signIn.UserManager.GetClaimsAsync(stored), x => x.Type == Constants.IsTenantAdmin && x.Value == "True");
+
+        var owner = (await users.GetList<UserViewModel>()).Single(x => x.TenantOwner);
+        owner.NameSurname = "Renamed";
+        Assert.Equal(ServiceResultStatusEnum.Error, (await users.Save(owner)).Status);
+        Assert.Equal(ServiceResultStatusEnum.Error, (await users.Delete(owner.Id.Value)).Status);
+
+        Assert.Equal(ServiceResultStatusEnum.Ok, (await users.Delete(admin.Id.Value)).Status);
+        Assert.DoesNotContain(await users.GetList<UserViewModel>(), x => x.Id == admin.Id);
+        stored = await signIn.UserManager.FindByNameAsync("admin2@example.com");
+        Assert.False((await signIn.CheckPasswordSignInAsync(stored, "secret1", false)).Succeeded);
+    }
+
+    [Fact]
+    public async Task TheTagFormRefusesAnEmptyNameAndAValidTagIsListed()
+    {
+        using var scope = _factory.SignedInScope();
+        var validator = scope.ServiceProvider.GetRequiredService<IValidator<TagViewModel>>();
+
+        var empty = validator.Validate(new TagViewModel { Color = "#000000" });
+        Assert.Contains(empty.Errors, x => x.PropertyName == nameof(TagViewModel.TagName));
+
+        var tags = scope.ServiceProvider.GetRequiredService<ITagService>();
+        var tag = new TagViewModel { TagName = "finance", Color = "#00ff00" };
+        Assert.True(validator.Validate(tag).IsValid);
+        await tags.Save(tag);
+        Assert.Contains(await tags.GetList(), x => x.TagName == "finance");
+    }
+
+    [Fact]
+    public void BothAppTypesReadTheSameTextsAndValidatorsUseThem()
+    {
+        var factory = _factory.Services.GetRequiredService<IStringLocalizerFactory>();
+        var component = factory.Create(typeof(App));
+        var resource = factory.Create(typeof(Resources.App));
+
+        Assert.Equal("Page not found", component["404NotFoundTitle"].Value);
+        Assert.Equal(resource["404NotFoundTitle"].Value, component["404NotFoundTitle"].Value);
+        Assert.False(component["Save"].ResourceNotFound);
+
+        var message = new UserViewModelValidator().Validate(new UserViewModel()).Errors.First(x => x.PropertyName == nameof(UserViewModel.Email)).ErrorMessage;
+        Assert.Equal(string.Format(Resources.App.Required, Resources.App.Email), message);
+        Assert.Equal("Email is required.", message);
+    }
+}
