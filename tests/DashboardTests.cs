@@ -1,0 +1,115 @@
+using System.Net;
+using System.Net.Sockets;
+using Bridatec.Common.ServiceResult;
+using Bridatec.Data.Pocos;
+using Bridatec.Data.ViewModels;
+using Bridatec.Services;
+using Bridatec.Services.BackgroundJobs.Jobs;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Options;
+using netDumbster.smtp;
+using Xunit;
+using static Bridatec.Data.Enums.Enums;
+
+namespace Bridatec.Tests;
+
+public class DashboardTests : IClassFixture<BridatecFactory>
+{
+    private readonly BridatecFactory _factory;
+
+    public DashboardTests(BridatecFactory factory)
+    {
+        _factory = factory;
+    }
+
+    private static async Task<DashboardSectionViewModel> Section(IServiceProvider services, Guid type, string query)
+        => new()
+        {
+            SectionName = "Orders",
+            ConnectionId = (await services.GetRequiredService<IConnectionService>().Save(ConnectionTests.SampleDatabase())).Result.Id,
+            ReportComponentTypeCodeId = type,
+            Query = query,
+            ItemsPerPage = 15
+        };
+
+    [Fact]
+    public async Task AServerSideSectionPagesCountsUsesItsParameterAndReportsABadQuery()
+    {
+        using var scope = _factory.SignedInScope();
+        var dashboards = scope.ServiceProvider.GetRequiredService<IDashboardService>();
+        var section = await Section(scope.ServiceProvider, ReportComponentType.GridServerside.Id, "select * from orders where ship_country = @country order by order_id");
+        var parameters = new List<ReportParameterViewModel> { new() { ProgrammaticName = "country", Value = "Germany", DataTypeCodeId = DataType.String.Id } };
+
+        var page = await dashboards.GenerateReportDapper(section, parameters);
+
+        Assert.Equal(ServiceResultStatusEnum.Success, page.Status);
+        Assert.Equal(15, page.Result.TotalItems);
+        Assert.Equal(15, page.Result.Items.Count);
+        section.ItemsPerPage = 10;
+        section.NextPage = 2;
+        Assert.Equal(5, (await dashboards.GenerateReportDapper(section, parameters)).Result.Items.Count);
+
+        section.Query = "select * from missing_table";
+        var bad = await dashboards.GenerateReportDapper(section, parameters);
+        Assert.Equal(ServiceResultStatusEnum.Error, bad.Status);
+        Assert.Contains("missing_table", bad.Message);
+    }
+
+    [Fact]
+    public async Task TheWorkbookHasTheRowsAndTotalsAndASheetWhenThereAreNone()
+    {
+        using var scope = _factory.SignedInScope();
+        var dashboards = scope.ServiceProvider.GetRequiredService<IDashboardService>();
+        var section = await Section(scope.ServiceProvider, ReportComponentType.GridClientside.Id, "select product_name, units_in_stock from products order by product_id");
+        section.TotalColumns = "units_in_stock";
+
+        using var package = await dashboards.GenerateExcelReport(section, new List<ReportParameterViewModel>());
+        var sheet = package.Workbook.Worksheets.Single();
+        Assert.Equal("Chai", sheet.Cells[2, 1].Value);
+        Assert.Equal(301L, Convert.ToInt64(sheet.Cells[10, 2].Value));
+        Assert.True(sheet.Cells[10, 2].Style.Font.Bold);
+
+        section.Query = "select * from products where 1 = 0";
+        using var empty = await dashboards.GenerateExcelReport(section, new List<ReportParameterViewModel>());
+        Assert.Single(empty.Workbook.Worksheets);
+        Assert.NotEmpty(empty.GetAsByteArray());
+    }
+
+    [Fact]
+    public async Task ShareJobAttachesTheWorkbookOrLinksItWhenItIsTooLarge()
+    {
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        using var smtp = SimpleSmtpServer.Start(port);
+        Guid tenantId;
+        DashboardSectionViewModel section;
+        using (var scope = _factory.SignedInScope())
+        {
+            await scope.ServiceProvider.GetRequiredService<ISettingsService>().SaveMailSettings(new MailSettingsViewModel
+            {
+                MailServer = "127.0.0.1", MailPort = port.ToString(), MailFrom = "share@example.com", MailUsePassword = false, Template = new EmailTemplate()
+            });
+            section = await Section(scope.ServiceProvider, ReportComponentType.GridClientside.Id, "select * from customers");
+            tenantId = _factory.CreateContext().Tenant.First().Id;
+        }
+        var message = () => new EmailMessage { FromName = "Owner", EmailAddresses = { new Bridatec.Data.Pocos.EmailAddress { Email = "colleague@example.com" } } };
+
+        using (var jobScope = _factory.Services.CreateScope())
+        {
+            var attached = ActivatorUtilities.CreateInstance<ShareJob>(jobScope.ServiceProvider);
+            await attached.Job(message(), section, new List<ReportParameterViewModel>(), null, tenantId);
+            var linked = ActivatorUtilities.CreateInstance<ShareJob>(jobScope.ServiceProvider, Options.Create(new AppSettings { MaxShareAttachSize = 0, BaseUrl = "http://localhost:5000" }));
+            await linked.Job(message(), section, new List<ReportParameterViewModel>(), null, tenantId);
+        }
+
+        Assert.Equal(2, smtp.ReceivedEmailCount);
+        var mails = smtp.ReceivedEmail.Select(x => MimeKit.MimeMessage.Load(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(x.Data)))).ToList();
+        Assert.Single(mails, x => x.Attachments.Any(a => a.ContentType.MimeType == "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet"));
+        var link = mails.Single(x => !x.Attachments.Any()).HtmlBody;
+        Assert.Contains("http://localhost:5000/share/", link);
+        var file = System.Text.RegularExpressions.Regex.Match(link, @"share/([^""]+\.xlsx)").Groups[1].Value;
+        Assert.True(File.Exists(Path.Combine(AppContext.BaseDirectory, "wwwroot", "share", file)));
+    }
+}
