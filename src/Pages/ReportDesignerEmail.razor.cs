@@ -923,7 +923,7 @@ namespace Bridatec.Pages
                     _isEditorLoaded = true;
                     // This reads the query after OnInitializedAsync has loaded the report, so an
                     // existing report's SQL appears in the editor.
-                    await _monacoEditor.SetValue(_selectedReport.EmailReport.Query);
+                    await _monacoEditor.SetValue(_selectedReport.EmailReport.Query ?? string.Empty);
                 }
             }
         }
@@ -989,7 +989,7 @@ namespace Bridatec.Pages
                     // OnAfterRenderAsync sets the value instead.
                     if (_monacoEditor != null)
                     {
-                        await _monacoEditor.SetValue(_selectedReport.EmailReport.Query);
+                        await _monacoEditor.SetValue(_selectedReport.EmailReport.Query ?? string.Empty);
                     }
                 }
                 else
@@ -1006,7 +1006,7 @@ namespace Bridatec.Pages
             _selectedReport = vm;
             if (_monacoEditor != null)
             {
-                await _monacoEditor.SetValue(_selectedReport.EmailReport.Query);
+                await _monacoEditor.SetValue(_selectedReport.EmailReport.Query ?? string.Empty);
             }
             StateHasChanged();
         }

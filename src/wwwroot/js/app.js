@@ -38,8 +38,11 @@ window.BlockUI = {
     }
 };
 
+// An element that hosts a code editor counts only once the editor has been created in it.
 window.checkIsElementExists = function (id) {
-    return document.getElementById(id) !== null;
+    var element = document.getElementById(id);
+    if (element === null) return false;
+    return !element.classList.contains('monaco-editor-container') || element.querySelector('.monaco-editor') !== null;
 };
 
 window.formatSql = function (sql) {

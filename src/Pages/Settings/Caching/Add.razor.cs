@@ -82,7 +82,7 @@ namespace Bridatec.Pages.Settings.Caching
 					if (isEditorExists)
 					{
 						_isEditorLoaded = true; 
-						await _monacoEditor.SetValue(_selectedCache.Query);
+						await _monacoEditor.SetValue(_selectedCache.Query ?? string.Empty);
 					}
 				}
 			}
@@ -130,7 +130,7 @@ namespace Bridatec.Pages.Settings.Caching
 			// later in OnAfterRenderAsync.
 			if (_monacoEditor != null)
 			{
-				await _monacoEditor.SetValue(_selectedCache.Query);
+				await _monacoEditor.SetValue(_selectedCache.Query ?? string.Empty);
 			}
 		}
 
