@@ -5,6 +5,7 @@ using Bridatec.Data.ViewModels;
 using Bridatec.Data.ViewModels.Filter;
 using Bridatec.Services;
 using Microsoft.Extensions.DependencyInjection;
+using Bunit;
 using Xunit;
 using static Bridatec.Data.Enums.Enums;
 
@@ -134,15 +135,27 @@ public class ReportTests : IClassFixture<BridatecFactory>
     }
 
     [Fact]
-    public async Task FirstRunSetupAddsTheSampleConnectionsAndReports()
+    public async Task TheFirstRunFormAddsTheSampleConnectionsAndReportsOnce()
     {
         using var scope = _factory.SignedInScope();
         var setup = scope.ServiceProvider.GetRequiredService<ISetupService>();
         Assert.False(await setup.IsSetup());
 
-        await setup.SetupSampleConnections();
-        await setup.SetupSampleReports();
-        await setup.CompleteSetup();
+        using (var context = Rendering.Context(scope, true))
+        {
+            var home = context.Render<Bridatec.UI.Pages.AdminIndex>();
+            home.WaitForAssertion(() => Assert.Equal(2, home.FindAll("form select").Count));
+            var countries = home.FindAll("form select")[1];
+            countries.Change(countries.QuerySelectorAll("option")[1].GetAttribute("value"));
+            home.Find("form").Submit();
+            home.WaitForAssertion(() => Assert.Empty(home.FindAll("form select")), TimeSpan.FromSeconds(10));
+        }
+        using (var again = Rendering.Context(scope, true))
+        {
+            var home = again.Render<Bridatec.UI.Pages.AdminIndex>();
+            home.WaitForAssertion(() => Assert.Contains("Sales by order", home.Markup), TimeSpan.FromSeconds(10));
+            Assert.Empty(home.FindAll("form select"));
+        }
 
         Assert.True(await setup.IsSetup());
         var connections = await scope.ServiceProvider.GetRequiredService<IConnectionService>().GetList();

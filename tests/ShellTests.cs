@@ -11,17 +11,10 @@ using Xunit;
 
 namespace Bridatec.Tests;
 
-/// <summary>The application's root component rendered with the app's own services, as a signed-in user.</summary>
-public class ShellTests : IClassFixture<BridatecFactory>
+/// <summary>A test renderer with the program's own services, as a signed-in user.</summary>
+public static class Rendering
 {
-    private readonly BridatecFactory _factory;
-
-    public ShellTests(BridatecFactory factory)
-    {
-        _factory = factory;
-    }
-
-    private BunitContext Context(IServiceScope scope, bool admin)
+    public static BunitContext Context(IServiceScope scope, bool admin)
     {
         var context = new BunitContext();
         context.JSInterop.Mode = JSRuntimeMode.Loose;
@@ -39,12 +32,23 @@ public class ShellTests : IClassFixture<BridatecFactory>
         }
         return context;
     }
+}
+
+/// <summary>The application's root component rendered with the app's own services, as a signed-in user.</summary>
+public class ShellTests : IClassFixture<BridatecFactory>
+{
+    private readonly BridatecFactory _factory;
+
+    public ShellTests(BridatecFactory factory)
+    {
+        _factory = factory;
+    }
 
     [Fact]
     public void AnUnknownAddressShowsTheNotFoundTextInsideTheShellWithTheAdminMenuForAdminsOnly()
     {
         using var scope = _factory.SignedInScope();
-        using (var admin = Context(scope, true))
+        using (var admin = Rendering.Context(scope, true))
         {
             admin.Services.GetRequiredService<NavigationManager>().NavigateTo("/no-such-page");
             var shell = admin.Render<App>();
@@ -53,7 +57,7 @@ public class ShellTests : IClassFixture<BridatecFactory>
             Assert.Contains("Users", shell.Markup);
         }
 
-        using var user = Context(scope, false);
+        using var user = Rendering.Context(scope, false);
         user.Services.GetRequiredService<NavigationManager>().NavigateTo("/no-such-page");
         var plain = user.Render<App>();
         plain.WaitForAssertion(() => Assert.Contains("Sorry, there is nothing at this address.", plain.Markup));
@@ -66,7 +70,7 @@ public class ShellTests : IClassFixture<BridatecFactory>
     public void LicensedPagesSendTheUserToTheLicencePage(string address)
     {
         using var scope = _factory.SignedInScope();
-        using var context = Context(scope, true);
+        using var context = Rendering.Context(scope, true);
         var navigation = (BunitNavigationManager)context.Services.GetRequiredService<NavigationManager>();
         navigation.NavigateTo(address);
 
@@ -88,7 +92,7 @@ public class ShellTests : IClassFixture<BridatecFactory>
             db.SaveChanges();
         }
         using var scope = _factory.Services.CreateScope();
-        using var context = Context(scope, false);
+        using var context = Rendering.Context(scope, false);
         context.Services.GetRequiredService<NavigationManager>().NavigateTo("/widget/reports/" + token);
 
         var widget = context.Render<App>();
