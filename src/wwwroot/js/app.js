@@ -38,11 +38,22 @@ window.BlockUI = {
     }
 };
 
-// An element that hosts a code editor counts only once the editor has been created in it.
+// An element that hosts a code editor counts once the editor has been created in it, which
+// happens just after the element is rendered: the answer waits for it, up to three seconds.
 window.checkIsElementExists = function (id) {
-    var element = document.getElementById(id);
-    if (element === null) return false;
-    return !element.classList.contains('monaco-editor-container') || element.querySelector('.monaco-editor') !== null;
+    var ready = function () {
+        var element = document.getElementById(id);
+        return element !== null && (!element.classList.contains('monaco-editor-container') || element.querySelector('.monaco-editor') !== null);
+    };
+    if (document.getElementById(id) === null) return false;
+    return new Promise(function (resolve) {
+        var tries = 0;
+        (function check() {
+            if (ready()) resolve(true);
+            else if (++tries > 60) resolve(false);
+            else setTimeout(check, 50);
+        })();
+    });
 };
 
 window.formatSql = function (sql) {
