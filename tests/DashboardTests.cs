@@ -8,6 +8,8 @@ using Bridatec.Services.BackgroundJobs.Jobs;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Options;
 using netDumbster.smtp;
+using Bunit;
+using Microsoft.AspNetCore.Components;
 using Xunit;
 using static Bridatec.Data.Enums.Enums;
 
@@ -111,5 +113,33 @@ public class DashboardTests : IClassFixture<BridatecFactory>
         Assert.Contains("http://localhost:5000/share/", link);
         var file = System.Text.RegularExpressions.Regex.Match(link, @"share/([^""]+\.xlsx)").Groups[1].Value;
         Assert.True(File.Exists(Path.Combine(AppContext.BaseDirectory, "wwwroot", "share", file)));
+    }
+
+    [Fact]
+    public void ANewDashboardPreviewsItsGridSectionAndSaves()
+    {
+        using var scope = _factory.SignedInScope();
+        scope.ServiceProvider.GetRequiredService<IConnectionService>().Save(ConnectionTests.SampleDatabase()).GetAwaiter().GetResult();
+        using var context = Rendering.Context(scope, true);
+        // What the query editor holds, as the browser would answer.
+        context.JSInterop.Setup<string>("blazorMonaco.editor.getValue", _ => true).SetResult("select * from customers order by customer_id");
+        context.Services.GetRequiredService<NavigationManager>().NavigateTo("/dashboard/add");
+
+        var page = context.Render<Bridatec.Pages.Components.Report.DashboardView>();
+        page.WaitForAssertion(() => Assert.Contains(page.FindAll("select option"), x => x.TextContent == "Grid (client side)"));
+        page.Find("input.form-control").Change("Bunit dashboard");
+        var types = page.FindAll("select").Last();
+        types.Change(types.QuerySelectorAll("option").Single(x => x.TextContent == "Grid (client side)").GetAttribute("value"));
+        page.FindAll("button").Single(x => x.TextContent.Trim() == "Add").Click();
+        page.FindAll("button").Single(x => x.TextContent.Trim() == "Run query").Click();
+
+        page.WaitForAssertion(() => Assert.Contains("Alfreds Futterkiste", page.Markup), TimeSpan.FromSeconds(10));
+
+        page.FindAll("button").Single(x => x.TextContent.Trim() == "Save").Click();
+        var navigation = context.Services.GetRequiredService<NavigationManager>();
+        page.WaitForAssertion(() => Assert.Contains("/dashboard/show/", navigation.Uri), TimeSpan.FromSeconds(10));
+        using var db = _factory.CreateContext();
+        var section = db.DashboardSection.Single(x => x.DashboardReport.Report.Name == "Bunit dashboard");
+        Assert.Equal("select * from customers order by customer_id", section.Query);
     }
 }
