@@ -24,10 +24,7 @@ public class AIFactory : BridatecFactory
 
     public AIFactory()
     {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
+        var port = BridatecFactory.FreePort();
         Listener.Prefixes.Add($"http://127.0.0.1:{port}/");
         Listener.Start();
         Settings["AIProviders:OpenAIBaseUrl"] = $"http://127.0.0.1:{port}";

@@ -33,6 +33,16 @@ public class BridatecFactory : WebApplicationFactory<Program>
 
     public IServiceScope Scope() => Services.CreateScope();
 
+    /// <summary>A port free on the loopback address, for a listener a test starts.</summary>
+    public static int FreePort()
+    {
+        var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        probe.Start();
+        var port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        return port;
+    }
+
     public const string OwnerEmail = "owner@example.com";
 
     /// <summary>

@@ -80,10 +80,7 @@ public class DashboardTests : IClassFixture<BridatecFactory>
     [Fact]
     public async Task ShareJobAttachesTheWorkbookOrLinksItWhenItIsTooLarge()
     {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
+        var port = BridatecFactory.FreePort();
         using var smtp = SimpleSmtpServer.Start(port);
         Guid tenantId;
         DashboardSectionViewModel section;

@@ -23,10 +23,7 @@ public class EmailReportTests : IClassFixture<BridatecFactory>, IDisposable
     public EmailReportTests(BridatecFactory factory)
     {
         _factory = factory;
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
+        var port = BridatecFactory.FreePort();
         _smtp = SimpleSmtpServer.Start(port);
     }
 
