@@ -34,6 +34,46 @@ public class DashboardTests : IClassFixture<BridatecFactory>
             ItemsPerPage = 15
         };
 
+    /// <summary>A dashboard saved with one section and one parameter, read back as its page shows it.</summary>
+    private static async Task<ReportViewModel> SavedDashboard(IServiceProvider services, string query, ReportParameterViewModel parameter)
+    {
+        var reports = services.GetRequiredService<IReportService>();
+        var report = new ReportViewModel { Name = "Parameters", DataServeTypeCodeId = DataServeType.Dashboard.Id, ReportParameters = { parameter } };
+        report.DashboardReport = new DashboardReportViewModel { DashboardSections = { await Section(services, ReportComponentType.GridClientside.Id, query) } };
+        var saved = await reports.Save(report);
+        return (await reports.GetReport(saved.Result.Id.Value, false)).Result;
+    }
+
+    [Fact]
+    public async Task ADateParameterRunsItsSectionWithTheDateInItsFormat()
+    {
+        using var scope = _factory.SignedInScope();
+        var report = await SavedDashboard(scope.ServiceProvider, "select order_id from orders where order_date = cast(@day as date)",
+            new() { Name = "Day", ProgrammaticName = "day", ParameterTypeCodeId = ReportParameterType.Date.Id, ParamDate = new() { QueryFormat = "yyyy-MM-dd" } });
+        var parameter = Assert.Single(report.ReportParameters);
+        parameter.ValueAsDate = new DateTimeOffset(2024, 1, 2, 0, 0, 0, TimeSpan.Zero);
+
+        var result = await scope.ServiceProvider.GetRequiredService<IDashboardService>().GenerateReportDapper(report.DashboardReport.DashboardSections[0], report.ReportParameters);
+
+        Assert.Equal(ServiceResultStatusEnum.Success, result.Status);
+        Assert.Equal(new object[] { (short)10248 }, result.Result.Items.Select(x => ((IDictionary<string, object>)x)["order_id"]));
+    }
+
+    [Fact]
+    public async Task ADropdownQueryParameterFillsItsOptionsFromItsQuery()
+    {
+        using var scope = _factory.SignedInScope();
+        var report = await SavedDashboard(scope.ServiceProvider, "select * from customers where country = @country",
+            new() { Name = "Country", ProgrammaticName = "country", ParameterTypeCodeId = ReportParameterType.DropdownQuery.Id, DataTypeCodeId = DataType.String.Id,
+                ParamDropdownQuery = new() { Query = "select distinct country from customers order by country", NameField = "country", ValueField = "country" } });
+
+        var parameter = Assert.Single(report.ReportParameters);
+        Assert.Equal(new[] { "Austria", "Brazil", "France", "Germany", "Mexico", "Sweden" }, parameter.ParamDropdown.Select(x => x.ValueField));
+        parameter.Value = "Germany";
+        var rows = await scope.ServiceProvider.GetRequiredService<IDashboardService>().GenerateReportDapper(report.DashboardReport.DashboardSections[0], report.ReportParameters);
+        Assert.Equal(3, rows.Result.Items.Count);
+    }
+
     [Fact]
     public async Task AServerSideSectionPagesCountsUsesItsParameterAndReportsABadQuery()
     {

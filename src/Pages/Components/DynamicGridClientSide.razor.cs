@@ -267,7 +267,8 @@ public class DynamicGridClientSide : ComponentBase, IClientSideGrid
         }
 
         // Refreshing and going back to page 1 keeps the view from sitting on a page that no longer
-        // exists in smaller data.
+        // exists in smaller data. The grid is handed the new rows by this component's own render.
+        StateHasChanged();
         await Grid.Refresh();
         await Grid.GoToPageAsync(1);
     }
