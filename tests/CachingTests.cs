@@ -37,19 +37,24 @@ public class CachingTests : IClassFixture<BridatecFactory>
         var caching = scope.ServiceProvider.GetRequiredService<ICachingService>();
         var table = "products_" + Guid.NewGuid().ToString("N")[..8];
 
-        var saved = await caching.Save(new CacheViewModel
+        var cacheOf = (string name, string cron) => new CacheViewModel
         {
             ConnectionId = connection.Id,
-            TableName = table,
+            TableName = name,
             Query = "select product_id, product_name, unit_price from products",
-            Cron = "0 3 * * *",
+            Cron = cron,
             Dataset = new List<DuckDBColumn>
             {
                 new() { COLUMN_NAME = "product_id", DATA_TYPE = typeof(short).DataTypeToDuckDBType() },
                 new() { COLUMN_NAME = "product_name", DATA_TYPE = typeof(string).DataTypeToDuckDBType() },
                 new() { COLUMN_NAME = "unit_price", DATA_TYPE = typeof(float).DataTypeToDuckDBType() }
             }
-        });
+        };
+        // An invalid cron is refused before the cache is stored.
+        Assert.Equal(ServiceResultStatusEnum.Error, (await caching.Save(cacheOf(table + "_bad", "every minute"))).Status);
+        Assert.DoesNotContain(await caching.GetList(), x => x.TableName == table + "_bad");
+
+        var saved = await caching.Save(cacheOf(table, "0 3 * * *"));
 
         Assert.Equal(ServiceResultStatusEnum.Accepted, saved.Status);
         Assert.Equal(0, CountRows(table));

@@ -29,13 +29,16 @@ public class EmailReportTests : IClassFixture<BridatecFactory>, IDisposable
 
     public void Dispose() => _smtp.Dispose();
 
-    private async Task<ReportViewModel> SaveEmailReport(IServiceProvider services, bool separately)
+    private async Task<ReportViewModel> SaveEmailReport(IServiceProvider services, bool separately, int? mailPort = null)
     {
         await services.GetRequiredService<ISettingsService>().SaveMailSettings(new MailSettingsViewModel
         {
             MailServer = "127.0.0.1",
-            MailPort = _smtp.Configuration.Port.ToString(),
+            MailPort = (mailPort ?? _smtp.Configuration.Port).ToString(),
             MailFrom = "reports@example.com",
+            // A password saved earlier, with "Use password" off: the mail goes out without signing in.
+            MailPassword = "saved-earlier",
+            MailUsePassword = false,
             Template = new EmailTemplate { Title = "Daily {ReportName}", Message = "<p>Attached: {ReportName}</p>" }
         });
         var users = services.GetRequiredService<IUserService>();
@@ -72,19 +75,41 @@ public class EmailReportTests : IClassFixture<BridatecFactory>, IDisposable
         return saved.Result;
     }
 
+    /// <summary>Relays one SMTP session to the test server and returns what the client sent.</summary>
+    private async Task<string> RelayOneSession(TcpListener listener)
+    {
+        using var client = await listener.AcceptTcpClientAsync();
+        using var server = new TcpClient("127.0.0.1", _smtp.Configuration.Port);
+        _ = server.GetStream().CopyToAsync(client.GetStream());
+        var said = new MemoryStream();
+        var buffer = new byte[4096];
+        int read;
+        while ((read = await client.GetStream().ReadAsync(buffer)) > 0)
+        {
+            said.Write(buffer, 0, read);
+            await server.GetStream().WriteAsync(buffer.AsMemory(0, read));
+        }
+        return System.Text.Encoding.ASCII.GetString(said.ToArray());
+    }
+
     private static RecurringJobDto Job(string id) => JobStorage.Current.GetConnection().GetRecurringJobs().SingleOrDefault(x => x.Id == id);
 
     [Fact]
     public async Task SendReportMailsTheWorkbookWithTheTemplatesSubject()
     {
         using var scope = _factory.SignedInScope();
-        var report = await SaveEmailReport(scope.ServiceProvider, false);
+        var relay = new TcpListener(IPAddress.Loopback, 0);
+        relay.Start();
+        var report = await SaveEmailReport(scope.ServiceProvider, false, ((IPEndPoint)relay.LocalEndpoint).Port);
         var tenantId = _factory.CreateContext().Tenant.First().Id;
+        var session = RelayOneSession(relay);
 
         // As the job runs: built in a scope of its own, as Hangfire builds it, with no signed-in user.
         using (var jobScope = _factory.Services.CreateScope())
             await ActivatorUtilities.CreateInstance<EmailReportService>(jobScope.ServiceProvider).SendReport(report.Id.Value, tenantId);
 
+        Assert.DoesNotContain("AUTH", await session);
+        relay.Stop();
         var mail = Assert.Single(_smtp.ReceivedEmail);
         Assert.Equal("Daily Customers", mail.Headers["Subject"]);
         Assert.Equal(2, mail.ToAddresses.Length);
@@ -124,6 +149,22 @@ public class EmailReportTests : IClassFixture<BridatecFactory>, IDisposable
 
         await scope.ServiceProvider.GetRequiredService<IReportService>().Delete(report.Id.Value);
         Assert.Null(Job(jobId));
+    }
+
+    [Fact]
+    public async Task AnInvalidCronIsRefusedAndLeavesNoReportAndNoJob()
+    {
+        using var scope = _factory.SignedInScope();
+        var jobs = JobStorage.Current.GetConnection().GetRecurringJobs().Count;
+
+        var saved = await scope.ServiceProvider.GetRequiredService<IReportService>().Save(new ReportViewModel
+        {
+            Name = "Bad cron", DataServeTypeCodeId = DataServeType.Email.Id, EmailReport = new EmailReportViewModel { Query = "select 1", Cron = "every minute" }
+        });
+
+        Assert.Equal(ServiceResultStatusEnum.Error, saved.Status);
+        Assert.DoesNotContain(_factory.CreateContext().Report, x => x.Name == "Bad cron");
+        Assert.Equal(jobs, JobStorage.Current.GetConnection().GetRecurringJobs().Count);
     }
 
     [Fact]

@@ -985,12 +985,8 @@ namespace Bridatec.Pages
                 if (result.Status == ServiceResultStatusEnum.Success)
                 {
                     _selectedReport = result.Result;
-                    // The editor may not exist yet during initialization. In that case
-                    // OnAfterRenderAsync sets the value instead.
-                    if (_monacoEditor != null)
-                    {
-                        await _monacoEditor.SetValue(_selectedReport.EmailReport.Query ?? string.Empty);
-                    }
+                    // OnAfterRenderAsync puts the query into the editor once the editor exists.
+                    _isEditorLoaded = false;
                 }
                 else
                 {

@@ -91,11 +91,19 @@ namespace Bridatec.Services
                 return new ServiceResultBuilder<bool>().BuildError(ex.Message);
             }
 
+            // The job is registered before the cache is stored, so an invalid cron stores nothing.
+            try
+            {
+                if (!string.IsNullOrWhiteSpace(cache.Cron))
+                    RecurringJob.AddOrUpdate(RefreshJobId(cache.Id), () => FillCache(cache.Id), cache.Cron);
+                else
+                    RecurringJob.RemoveIfExists(RefreshJobId(cache.Id));
+            }
+            catch (ArgumentException ex)
+            {
+                return new ServiceResultBuilder<bool>().BuildError(ex.Message);
+            }
             await unitOfWork.Commit();
-            if (!string.IsNullOrWhiteSpace(cache.Cron))
-                RecurringJob.AddOrUpdate(RefreshJobId(cache.Id), () => FillCache(cache.Id), cache.Cron);
-            else
-                RecurringJob.RemoveIfExists(RefreshJobId(cache.Id));
             return new ServiceResultBuilder<bool>().Build(ServiceResultStatusEnum.Accepted, true);
         }
 

@@ -213,10 +213,17 @@ namespace Bridatec.Services
                     _mapper.Map(vm.EmailReport, report.EmailReport);
             }
 
+            // The job is registered before the report is stored, so an invalid cron stores nothing.
+            try
+            {
+                if (report.DataServeTypeCodeId == DataServeType.Email.Id && report.EmailReport != null)
+                    _emailReportService.AddMailReportJob(MailJobId(report.Id), report.Id, report.EmailReport.Cron, tenantId);
+            }
+            catch (ArgumentException ex)
+            {
+                return new ServiceResultBuilder<ReportViewModel>().BuildError(ex.Message);
+            }
             await unitOfWork.Commit();
-
-            if (report.DataServeTypeCodeId == DataServeType.Email.Id && report.EmailReport != null)
-                _emailReportService.AddMailReportJob(MailJobId(report.Id), report.Id, report.EmailReport.Cron, tenantId);
 
             await using var readBack = new UnitOfWorkWrapper(_dbFactory);
             return new ServiceResultBuilder<ReportViewModel>().BuildSuccess(ToViewModel(await readBack.ReportRepository.GetForEdit(report.Id, tenantId.Value)));

@@ -81,7 +81,7 @@ public class EmailSender : IEmailSender
                 port = 25;
             await client.ConnectAsync(settings.MailServer, port, settings.MailUseSsl);
 
-            if (settings.MailPassword.HasValue())
+            if (settings.MailUsePassword)
             {
                 // Remove any OAuth functionality as we won't be using it. 
                 client.AuthenticationMechanisms.Remove("XOAUTH2");

@@ -126,12 +126,8 @@ namespace Bridatec.Pages.Settings.Caching
 
 			var query = await CachingService.Get(CacheId.Value);
 			_selectedCache = query;
-			// On the first load this runs before the editor is rendered, so the query is applied
-			// later in OnAfterRenderAsync.
-			if (_monacoEditor != null)
-			{
-				await _monacoEditor.SetValue(_selectedCache.Query ?? string.Empty);
-			}
+			// OnAfterRenderAsync puts the query into the editor once the editor exists.
+			_isEditorLoaded = false;
 		}
 
 		private async Task Save()
@@ -143,10 +139,10 @@ namespace Bridatec.Pages.Settings.Caching
 				ToastService.ShowError(L["ErrorMessage"]);
 				return;
 			}
-			// Table names may hold only letters, digits, underscore, dot and hyphen. The pattern
-			// also matches an empty name.
-			Regex myRegex = new Regex(@"^[a-zA-Z0-9_.-]*$");
-			if (!myRegex.IsMatch(_selectedCache.TableName))
+			// Table names need at least one character and may hold only letters, digits,
+			// underscore, dot and hyphen.
+			Regex myRegex = new Regex(@"^[a-zA-Z0-9_.-]+$");
+			if (!myRegex.IsMatch(_selectedCache.TableName ?? string.Empty))
 			{
 				ToastService.ShowError(L["TableNameErrorMessage"]);
 				return;
