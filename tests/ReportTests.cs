@@ -77,6 +77,11 @@ public class ReportTests : IClassFixture<BridatecFactory>
         Assert.Contains(await reports.GetList(new ReportFilterViewModal { DataServeTypeCodeId = Constants.FavoritesGuid }), x => x.Id == saved.Id && x.IsInFollowList);
         Assert.False((await reports.SetFollowingState(saved.Id.Value)).Result);
         Assert.DoesNotContain(await reports.GetList(new ReportFilterViewModal { DataServeTypeCodeId = Constants.FavoritesGuid }), x => x.Id == saved.Id);
+
+        // A deleted tag no longer shows on the report list.
+        Assert.Single((await reports.GetList(new ReportFilterViewModal())).Single(x => x.Id == saved.Id).Tags);
+        await scope.ServiceProvider.GetRequiredService<ITagService>().Delete(edit.Result.TagIds.Single().Value);
+        Assert.Empty((await reports.GetList(new ReportFilterViewModal())).Single(x => x.Id == saved.Id).Tags);
     }
 
     [Fact]

@@ -46,6 +46,14 @@ public class SettingsTests : IClassFixture<NotTruncatedFactory>
         Assert.True((await signIn.CheckPasswordSignInAsync(stored, "secret1", false)).Succeeded);
         Assert.Contains(await signIn.UserManager.GetClaimsAsync(stored), x => x.Type == Constants.IsTenantAdmin && x.Value == "True");
 
+        // An administrator's edit with a password sets it; one without keeps it.
+        admin.Password = "changed1";
+        Assert.Equal(ServiceResultStatusEnum.Ok, (await users.Save(admin)).Status);
+        admin.Password = null;
+        await users.Save(admin);
+        stored = await signIn.UserManager.FindByNameAsync("admin2@example.com");
+        Assert.True((await signIn.CheckPasswordSignInAsync(stored, "changed1", false)).Succeeded);
+
         var owner = (await users.GetList<UserViewModel>()).Single(x => x.TenantOwner);
         owner.NameSurname = "Renamed";
         Assert.Equal(ServiceResultStatusEnum.Error, (await users.Save(owner)).Status);
@@ -54,7 +62,7 @@ public class SettingsTests : IClassFixture<NotTruncatedFactory>
         Assert.Equal(ServiceResultStatusEnum.Ok, (await users.Delete(admin.Id.Value)).Status);
         Assert.DoesNotContain(await users.GetList<UserViewModel>(), x => x.Id == admin.Id);
         stored = await signIn.UserManager.FindByNameAsync("admin2@example.com");
-        Assert.False((await signIn.CheckPasswordSignInAsync(stored, "secret1", false)).Succeeded);
+        Assert.False((await signIn.CheckPasswordSignInAsync(stored, "changed1", false)).Succeeded);
     }
 
     [Fact]
@@ -71,6 +79,16 @@ public class SettingsTests : IClassFixture<NotTruncatedFactory>
         Assert.True(validator.Validate(tag).IsValid);
         await tags.Save(tag);
         Assert.Contains(await tags.GetList(), x => x.TagName == "finance");
+    }
+
+    [Fact]
+    public void TheAIModelFormRefusesAnEmptyModel()
+    {
+        using var scope = _factory.SignedInScope();
+        var empty = scope.ServiceProvider.GetRequiredService<IValidator<AIModelViewModel>>().Validate(new AIModelViewModel());
+
+        Assert.Equal(new[] { nameof(AIModelViewModel.AIConnectionSourceCodeId), nameof(AIModelViewModel.Name), nameof(AIModelViewModel.ProgrammaticName), nameof(AIModelViewModel.TokenLimit) },
+            empty.Errors.Select(x => x.PropertyName));
     }
 
     [Fact]

@@ -76,6 +76,15 @@ public class SignInTests : IClassFixture<BridatecFactory>
         var valid = await client.GetFromJsonAsync<ServiceResult<TokenStatusResultDto>>("/api/auth/checkAuthenticationToken/" + token.Result.Token);
         Assert.True(valid.Result.IsValid);
 
+        // Both token logins sign the user in, then go on to the return address or home.
+        var browser = _factory.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
+        foreach (var (path, location) in new[] { ("/api/auth/login?token=" + token.Result.Token + "&returnUrl=settings/tags", "/settings/tags"), ("/api/auth/logindirect/" + token.Result.Token, "/") })
+        {
+            var login = await browser.GetAsync(path);
+            Assert.Equal(location, login.Headers.Location.OriginalString);
+            Assert.Contains(login.Headers.GetValues("Set-Cookie"), x => x.StartsWith(".AspNetCore.Identity.Application="));
+        }
+
         using (var context = _factory.CreateContext())
         {
             context.User.Single(x => x.Token == token.Result.Token).TokenExpireDate = DateTime.Now.AddMinutes(-1);

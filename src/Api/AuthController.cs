@@ -86,6 +86,7 @@ namespace Bridatec.Api
 
                     _dbContext.User.Update(user);
                     await _dbContext.SaveChangesAsync();
+                    await _signInManager.SignInAsync(user, true);
 
                     return LocalRedirect(Url.Content(returnUrl));
                 }
@@ -104,7 +105,10 @@ namespace Bridatec.Api
             var result = GetDateDiffMinutes(user.TokenExpireDate.Value, DateTime.Now);
             if (user != null)
                 if (user.TokenExpireDate != null && result > 0)
+                {
+                    await _signInManager.SignInAsync(user, true);
                     return LocalRedirect(Url.Content("~/"));
+                }
 
             return LocalRedirect(Url.Content("~/" + _appSettings.RootFolder + "Identity/Account/Login"));
         }

@@ -38,6 +38,8 @@ public class MapperProfile : Profile
             .ForMember(x => x.InstallScripts, opt => opt.Ignore())
             .ForMember(x => x.LastGeneratedByUserName, opt => opt.MapFrom(p => p.LastGeneratedByUser.NameSurname))
             .ForMember(x => x.AIReport, opt => opt.MapFrom(p => p.AIReport))
+            // A deleted tag is kept inactive and no longer shows on the report.
+            .ForMember(x => x.Tags, opt => opt.MapFrom(p => p.Tags.Where(t => t.IsActive)))
             .AfterMap((src, dest) => {
                 // Ids are cast to Guid? to match the view model's nullable lists; Users and Tags
                 // must be loaded, or Select throws on a null collection.

@@ -18,7 +18,7 @@ namespace Bridatec.Services
         /// <summary>
         /// end setup : last touch for the setup event
         /// </summary>
-        Task<bool> CompleteSetup();
+        Task<bool> CompleteSetup(Guid? countryId = null);
 
         /// <summary>
         /// Checks if Bridatec has been initiallized.

@@ -109,12 +109,13 @@ namespace Bridatec.Services
             }
             return true;
         }
-        public async Task<bool> CompleteSetup()
+        public async Task<bool> CompleteSetup(Guid? countryId = null)
         {
             await using var unitOfWork = new Data.UnitOfWorkWrapper(_dbFactory);
 
             var tenantRec = await unitOfWork._context.Tenant.FirstOrDefaultAsync(x => x.Id == _identityHandler.GetCurrentTenantId());
             tenantRec.IsSetup = true;
+            tenantRec.CountryId = countryId ?? tenantRec.CountryId;
 
             await unitOfWork.Commit();
             return true;

@@ -102,6 +102,13 @@ public class UserService : IUserService
             var updated = await _userManager.UpdateAsync(user);
             if (!updated.Succeeded)
                 return Error(updated);
+            // An empty password keeps the current one.
+            if (!string.IsNullOrEmpty(vm.Password))
+            {
+                var reset = await _userManager.ResetPasswordAsync(user, await _userManager.GeneratePasswordResetTokenAsync(user), vm.Password);
+                if (!reset.Succeeded)
+                    return Error(reset);
+            }
         }
         else
         {

@@ -45,7 +45,7 @@ public class LoginDisplay : ComponentBase
     {
         builder.OpenElement(0, "ul");
         builder.AddAttribute(1, "class", "nav hstack gap-sm-1 flex-row justify-content-end order-1 order-lg-2");
-        builder.AddMarkupContent(2, "<li class=\"nav-item d-lg-none\"><a href=\"#navbar_search\" class=\"navbar-nav-link navbar-nav-link-icon rounded-pill\" data-bs-toggle=\"collapse\"><i class=\"ph-magnifying-glass\"></i></a></li>");
+        builder.AddMarkupContent(2, "<li class=\"nav-item d-lg-none\"><a href=\"#navbar_search\" class=\"navbar-nav-link navbar-nav-link-icon rounded-pill\" data-bs-toggle=\"collapse\"><i class=\"ph ph-magnifying-glass\"></i></a></li>");
 
         // The culture picker appears only when no default culture is configured; once one is set,
         // users can no longer switch language here.
@@ -122,7 +122,7 @@ public class LoginDisplay : ComponentBase
             builder.AddMarkupContent(22, "<div class=\"dropdown-divider\"></div> ");
 
             builder.OpenRegion(23);
-            RenderMenuItem(builder, "/Identity/Account/LogOut", "ph-sign-out", L["Logout"].Value, false);
+            RenderMenuItem(builder, "/Identity/Account/LogOut", "ph ph-sign-out", L["Logout"].Value, false);
             builder.CloseRegion();
 
             builder.CloseElement();

@@ -140,14 +140,14 @@ public class MainLayout : LayoutComponentBase, IDisposable
         builder.AddAttribute(42, ScopeId);
         // A null href renders a non-navigating version label. The version comes from the entry
         // assembly, which must be present or the null-forgiving access throws.
-        builder.AddContent(43, FooterLink(null, "navbar-nav-link navbar-nav-link-icon rounded", false, "ph-file-text",
+        builder.AddContent(43, FooterLink(null, "navbar-nav-link navbar-nav-link-icon rounded", false, "ph ph-file-text",
             $"v{Assembly.GetEntryAssembly()!.GetName().Version}"));
-        builder.AddContent(44, FooterLink(settings.DocumentationUrl, "navbar-nav-link navbar-nav-link-icon rounded", true, "ph-file-text",
+        builder.AddContent(44, FooterLink(settings.DocumentationUrl, "navbar-nav-link navbar-nav-link-icon rounded", true, "ph ph-file-text",
             A["Docs"].Value));
         if (ShowPurchase())
         {
             builder.AddContent(45, FooterLink(options.Value.LicensePortalUrl,
-                "navbar-nav-link navbar-nav-link-icon text-primary bg-primary bg-opacity-10 fw-semibold rounded", true, "ph-shopping-cart",
+                "navbar-nav-link navbar-nav-link-icon text-primary bg-primary bg-opacity-10 fw-semibold rounded", true, "ph ph-shopping-cart",
                 A["Purchase"].Value));
         }
         builder.CloseElement();
@@ -157,7 +157,7 @@ public class MainLayout : LayoutComponentBase, IDisposable
         builder.CloseElement();
 
         builder.AddMarkupContent(46,
-            $"<div class=\"btn-to-top\" {ScopeId}><button class=\"btn btn-secondary btn-icon rounded-pill\" type=\"button\" {ScopeId}><i class=\"ph-arrow-up\" {ScopeId}></i></button></div>");
+            $"<div class=\"btn-to-top\" {ScopeId}><button class=\"btn btn-secondary btn-icon rounded-pill\" type=\"button\" {ScopeId}><i class=\"ph ph-arrow-up\" {ScopeId}></i></button></div>");
         builder.CloseElement();
         builder.CloseElement();
 

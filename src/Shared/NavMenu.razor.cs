@@ -195,7 +195,7 @@ public class NavMenu : ComponentBase, IDisposable
         builder.AddAttribute(43, CssScope);
         builder.AddContent(44, L["Reports"].Value);
         builder.CloseElement();
-        builder.AddMarkupContent(45, "\r\n                    <i class=\"ph-dots-three sidebar-resize-show\" b-ecm9mey1bl></i>");
+        builder.AddMarkupContent(45, "\r\n                    <i class=\"ph ph-dots-three sidebar-resize-show\" b-ecm9mey1bl></i>");
         builder.CloseElement();
         builder.AddMarkupContent(46, "\r\n                ");
 
@@ -282,7 +282,7 @@ public class NavMenu : ComponentBase, IDisposable
             admin.AddAttribute(97, CssScope);
             admin.AddContent(98, L["Administration"].Value);
             admin.CloseElement();
-            admin.AddMarkupContent(99, "\r\n                            <i class=\"ph-dots-three sidebar-resize-show\" b-ecm9mey1bl></i>");
+            admin.AddMarkupContent(99, "\r\n                            <i class=\"ph ph-dots-three sidebar-resize-show\" b-ecm9mey1bl></i>");
             admin.CloseElement();
             admin.AddMarkupContent(100, "\r\n                        ");
 

@@ -47,18 +47,18 @@ public class AskAITestView : ComponentBase
     private const string SampleChatMarkup =
         "<div class=\"chat-messages\"><div class=\"message user\"><p>Hi there!</p></div>\r\n" +
         "        <div class=\"message bot\"><div class=\"card\"><div class=\"card-header d-sm-flex pt-sm-0 pb-0\"><h6 class=\"align-self-sm-center mb-sm-0\">Underline tabs</h6>\r\n" +
-        "                    <div class=\"ms-sm-auto\"><ul class=\"nav nav-tabs nav-tabs-underline card-header-tabs mb-0\" role=\"tablist\"><li class=\"nav-item\" role=\"presentation\"><a href=\"#card-underline-tab1\" class=\"nav-link active\" data-bs-toggle=\"tab\" aria-selected=\"true\" role=\"tab\"><i class=\"ph-house me-2\"></i>\r\n" +
+        "                    <div class=\"ms-sm-auto\"><ul class=\"nav nav-tabs nav-tabs-underline card-header-tabs mb-0\" role=\"tablist\"><li class=\"nav-item\" role=\"presentation\"><a href=\"#card-underline-tab1\" class=\"nav-link active\" data-bs-toggle=\"tab\" aria-selected=\"true\" role=\"tab\"><i class=\"ph ph-house me-2\"></i>\r\n" +
         "                                    Home\r\n" +
         "                                </a></li>\r\n" +
-        "                            <li class=\"nav-item\" role=\"presentation\"><a href=\"#card-underline-tab2\" class=\"nav-link\" data-bs-toggle=\"tab\" aria-selected=\"false\" tabindex=\"-1\" role=\"tab\"><i class=\"ph-chart-bar me-2\"></i>\r\n" +
+        "                            <li class=\"nav-item\" role=\"presentation\"><a href=\"#card-underline-tab2\" class=\"nav-link\" data-bs-toggle=\"tab\" aria-selected=\"false\" tabindex=\"-1\" role=\"tab\"><i class=\"ph ph-chart-bar me-2\"></i>\r\n" +
         "                                    Stats\r\n" +
         "                                </a></li>\r\n" +
-        "                            <li class=\"nav-item dropdown\" role=\"presentation\"><a href=\"#\" class=\"nav-link dropdown-toggle\" data-bs-toggle=\"dropdown\"><i class=\"ph-gear\"></i></a>\r\n" +
+        "                            <li class=\"nav-item dropdown\" role=\"presentation\"><a href=\"#\" class=\"nav-link dropdown-toggle\" data-bs-toggle=\"dropdown\"><i class=\"ph ph-gear\"></i></a>\r\n" +
         "\r\n" +
-        "                                <div class=\"dropdown-menu dropdown-menu-end\"><a href=\"#card-underline-tab3\" tabindex=\"-1\" class=\"dropdown-item\" data-bs-toggle=\"tab\" aria-selected=\"false\" role=\"tab\"><i class=\"ph-user me-2\"></i>\r\n" +
+        "                                <div class=\"dropdown-menu dropdown-menu-end\"><a href=\"#card-underline-tab3\" tabindex=\"-1\" class=\"dropdown-item\" data-bs-toggle=\"tab\" aria-selected=\"false\" role=\"tab\"><i class=\"ph ph-user me-2\"></i>\r\n" +
         "                                        Profile settings\r\n" +
         "                                    </a>\r\n" +
-        "                                    <a href=\"#card-underline-tab4\" tabindex=\"-1\" class=\"dropdown-item\" data-bs-toggle=\"tab\" aria-selected=\"false\" role=\"tab\"><i class=\"ph-stack me-2\"></i>\r\n" +
+        "                                    <a href=\"#card-underline-tab4\" tabindex=\"-1\" class=\"dropdown-item\" data-bs-toggle=\"tab\" aria-selected=\"false\" role=\"tab\"><i class=\"ph ph-stack me-2\"></i>\r\n" +
         "                                        Layout settings\r\n" +
         "                                    </a></div></li></ul></div></div>\r\n" +
         "\r\n" +
