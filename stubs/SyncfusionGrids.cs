@@ -1,11 +1,17 @@
 // Stand-in for Syncfusion's Blazor grid (Syncfusion.Blazor.Grids; a paid licence, not used here):
 // only the members DynamicGridClientSide calls. SfGrid renders its DataSource as an HTML table
 // of the declared columns, pages by GridPageSettings.PageSize, sorts by a header click and raises
-// OnToolbarClick for its toolbar items. Exports, filter menus and grouping do nothing visible.
+// OnToolbarClick for its toolbar items. Its Excel and PDF exports write the declared columns and
+// all rows, in the grid's order, with EPPlus and PdfSharpCore, and hand the file to the browser's
+// downloadFile. Filter menus and grouping do nothing visible.
 using System.Dynamic;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
+using Microsoft.JSInterop;
+using OfficeOpenXml;
+using PdfSharpCore.Drawing;
+using PdfSharpCore.Pdf;
 using Syncfusion.Blazor.Navigations;
 
 namespace Syncfusion.Blazor.Grids;
@@ -125,9 +131,71 @@ public class SfGrid<TValue> : ComponentBase, IGridParent
         return Task.CompletedTask;
     }
 
-    public Task ExportToPdfAsync() => Task.CompletedTask;
+    [Inject] private IJSRuntime JSRuntime { get; set; }
 
-    public Task ExportToExcelAsync() => Task.CompletedTask;
+    /// <summary>The declared columns and every row's values under them, in the grid's order.</summary>
+    private (List<string> Fields, List<object[]> Rows) ExportData()
+    {
+        var fields = _columns?.Columns.Select(x => x.Field).ToList() ?? new List<string>();
+        var rows = SortedRows().Select(row => fields.Select(field => ValueOf(row, field) is DateOnly date ? date.ToDateTime(TimeOnly.MinValue) : ValueOf(row, field)).ToArray()).ToList();
+        return (fields, rows);
+    }
+
+    private Task Download(string fileName, string contentType, byte[] content)
+        => JSRuntime.InvokeVoidAsync("downloadFile", fileName, contentType, Convert.ToBase64String(content)).AsTask();
+
+    public Task ExportToPdfAsync()
+    {
+        var (fields, rows) = ExportData();
+        using var document = new PdfDocument();
+        var font = new XFont("DejaVu Sans", 8);
+        var bold = new XFont("DejaVu Sans", 8, XFontStyle.Bold);
+        const double margin = 30, rowHeight = 14;
+        XGraphics graphics = null;
+        double y = 0, width = 0;
+        void Line(IEnumerable<object> values, XFont lineFont)
+        {
+            if (graphics == null || y + rowHeight > graphics.PageSize.Height - margin)
+            {
+                graphics?.Dispose();
+                var page = document.AddPage();
+                page.Orientation = PdfSharpCore.PageOrientation.Landscape;
+                graphics = XGraphics.FromPdfPage(page);
+                width = (page.Width.Point - 2 * margin) / Math.Max(1, fields.Count);
+                y = margin;
+            }
+            var x = margin;
+            foreach (var value in values)
+            {
+                // A value longer than its column is cut to fit.
+                var text = value is DateTime date ? date.ToString("yyyy-MM-dd") : value?.ToString() ?? "";
+                while (text.Length > 1 && graphics.MeasureString(text, lineFont).Width > width - 4)
+                    text = text[..^1];
+                graphics.DrawString(text, lineFont, XBrushes.Black, new XRect(x + 2, y, width - 4, rowHeight), XStringFormats.CenterLeft);
+                x += width;
+            }
+            y += rowHeight;
+        }
+        Line(fields, bold);
+        rows.ForEach(row => Line(row, font));
+        graphics.Dispose();
+        using var stream = new MemoryStream();
+        document.Save(stream);
+        return Download("Export.pdf", "application/pdf", stream.ToArray());
+    }
+
+    public Task ExportToExcelAsync()
+    {
+        var (fields, rows) = ExportData();
+        using var package = new ExcelPackage();
+        var sheet = package.Workbook.Worksheets.Add("Export");
+        sheet.Cells[1, 1].LoadFromArrays(new[] { fields.ToArray<object>() }.Concat(rows));
+        sheet.Row(1).Style.Font.Bold = true;
+        for (var column = 0; column < fields.Count; column++)
+            if (rows.Any(row => row[column] is DateTime))
+                sheet.Column(column + 1).Style.Numberformat.Format = "yyyy-mm-dd";
+        return Download("Export.xlsx", "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet", package.GetAsByteArray());
+    }
 
     /// <summary>Every row the grid shows, in its order, across all pages.</summary>
     public Task<object> GetFilteredRecordsAsync() => Task.FromResult<object>(SortedRows().ToList());
