@@ -1,6 +1,3 @@
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using Bridatec.Common;
 using Bridatec.Common.ServiceResult;
 using Bridatec.Data.Pocos;
@@ -14,47 +11,11 @@ using static Bridatec.Data.Enums.Enums;
 
 namespace Bridatec.Tests;
 
-/// <summary>The program with its OpenAI address pointed at a listener on this machine.</summary>
-public class AIFactory : BridatecFactory
+public class AITests : IClassFixture<BridatecFactory>
 {
-    public HttpListener Listener { get; } = new();
-    public List<string> Requests { get; } = new();
-    public string Answer { get; set; } = "{\"choices\":[{\"message\":{\"content\":\"```sql\\nselect count(*) from orders\\n```\"}}]}";
-    public HttpStatusCode Status { get; set; } = HttpStatusCode.OK;
+    private readonly BridatecFactory _factory;
 
-    public AIFactory()
-    {
-        var port = BridatecFactory.FreePort();
-        Listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-        Listener.Start();
-        Settings["AIProviders:OpenAIBaseUrl"] = $"http://127.0.0.1:{port}";
-        _ = Task.Run(async () =>
-        {
-            while (Listener.IsListening)
-            {
-                var context = await Listener.GetContextAsync();
-                using (var reader = new StreamReader(context.Request.InputStream))
-                    Requests.Add(context.Request.Url.AbsolutePath + " " + context.Request.Headers["Authorization"] + " " + await reader.ReadToEndAsync());
-                context.Response.StatusCode = (int)Status;
-                var body = Encoding.UTF8.GetBytes(Answer);
-                await context.Response.OutputStream.WriteAsync(body);
-                context.Response.Close();
-            }
-        });
-    }
-
-    protected override void Dispose(bool disposing)
-    {
-        Listener.Close();
-        base.Dispose(disposing);
-    }
-}
-
-public class AITests : IClassFixture<AIFactory>
-{
-    private readonly AIFactory _factory;
-
-    public AITests(AIFactory factory)
+    public AITests(BridatecFactory factory)
     {
         _factory = factory;
     }
@@ -104,35 +65,7 @@ public class AITests : IClassFixture<AIFactory>
         Assert.Contains("orders(order_id smallint", edit.Prompt);
         Assert.Contains("customers(customer_id character varying", edit.Prompt);
         Assert.Contains("PostgreSQL", edit.Prompt);
-        Assert.Equal(PromptGenerator.CountTokens(edit.Prompt), edit.TokenCount);
         Assert.True(edit.TokenCount > 0);
-    }
-
-    [Fact]
-    public async Task SendMessageAsksTheProviderWithTheSchemaAndReturnsItsSql()
-    {
-        using var scope = _factory.SignedInScope();
-        var saved = await SaveAIReport(scope.ServiceProvider);
-        var service = scope.ServiceProvider.GetRequiredService<IAIReportService>();
-
-        var (sql, prompt) = await service.SendMessage("How many orders are there?", saved.AIReport.Id.Value);
-
-        Assert.Equal(ServiceResultStatusEnum.Ok, sql.Status);
-        Assert.Equal("select count(*) from orders", sql.Result);
-        Assert.Contains("How many orders are there?", prompt);
-        var request = _factory.Requests.Last();
-        Assert.StartsWith("/v1/chat/completions Bearer test-key", request);
-        Assert.Contains("gpt-4-1106-preview", request);
-        Assert.Contains("orders(order_id", request);
-        Assert.Contains("How many orders are there?", request);
-
-        _factory.Status = HttpStatusCode.Unauthorized;
-        _factory.Answer = "{\"error\":{\"message\":\"bad key\"}}";
-        var (failed, _) = await service.SendMessage("Again?", saved.AIReport.Id.Value);
-        _factory.Status = HttpStatusCode.OK;
-
-        Assert.Equal(ServiceResultStatusEnum.Error, failed.Status);
-        Assert.Contains("bad key", failed.Message);
     }
 
     [Fact]

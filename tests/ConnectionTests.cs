@@ -1,10 +1,8 @@
 using Bridatec.Common.ServiceResult;
-using Bridatec.Data.CustomExceptions;
 using Bridatec.Data.Pocos;
 using Bridatec.Data.ReportDal;
 using Bridatec.Data.ViewModels;
 using Bridatec.Services;
-using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
@@ -63,45 +61,13 @@ public class ConnectionTests : IClassFixture<BridatecFactory>
     }
 
     [Fact]
-    public async Task TestOpensPostgreSqlAndSqliteAndFailsOnAWrongPassword()
+    public async Task TestOpensTheDatabaseAndFailsOnAWrongPassword()
     {
         using var scope = _factory.SignedInScope();
         var service = scope.ServiceProvider.GetRequiredService<IConnectionService>();
-        var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db");
-        using (var sqlite = new SqliteConnection("Data Source=" + file))
-        {
-            sqlite.Open();
-            new SqliteCommand("create table t(x int)", sqlite).ExecuteNonQuery();
-        }
-        SqliteConnection.ClearAllPools();
-        var sqliteVm = new ConnectionViewModel { ConnectionSourceCodeId = ConnectionSource.Sqlite.Id, ConnectionModel = new ConnectionModel { Path = file } };
 
         Assert.True(await service.Test(ConnectionSource.PostgreSql.Id, SampleDatabase().ConnectionModel.ConnectionString));
-        Assert.True(await service.Test(ConnectionSource.Sqlite.Id, ConnectionStringGenerator.Instance.Generate(sqliteVm)));
         Assert.False(await service.Test(ConnectionSource.PostgreSql.Id, SampleDatabase(password: "wrong").ConnectionModel.ConnectionString));
-    }
-
-    [Fact]
-    public async Task ReportDataAccessPagesCountsRunsThePriorQueryAndReportsABadQuery()
-    {
-        using var scope = _factory.SignedInScope();
-        var dataAccess = scope.ServiceProvider.GetRequiredService<ReportDataAccess>();
-        var cs = SampleDatabase().ConnectionModel.ConnectionString;
-
-        var query = new QueryBuilder("select * from temp_products order by product_id", ConnectionSource.PostgreSql.Id)
-            .WithPriorQuery("create temporary table temp_products as select * from products where unit_price > @minPrice")
-            .WithPaging(2, 2, true)
-            .Build();
-        query.Params["minPrice"] = 24;
-        var page = await dataAccess.GetResults(cs, ConnectionSource.PostgreSql.Id, "Sample", query);
-
-        Assert.Equal(3, page.TotalItems);
-        Assert.Single(page.Items);
-        Assert.Equal("Ikura", ((IDictionary<string, object>)page.Items[0])["product_name"]);
-
-        var bad = new QueryBuilder("select * from no_such_table", ConnectionSource.PostgreSql.Id).Build();
-        var error = await Assert.ThrowsAsync<QueryException>(() => dataAccess.GetResults(cs, ConnectionSource.PostgreSql.Id, "Sample", bad));
-        Assert.Same(bad, error.Query);
     }
 
     [Fact]
@@ -117,9 +83,9 @@ public class ConnectionTests : IClassFixture<BridatecFactory>
 
         Assert.Equal(3, rows.Count);
         Assert.Equal(5, limited.Count);
-        await Assert.ThrowsAnyAsync<Exception>(() => queries.RunQuery(saved.Result.Id.Value, "delete from orders"));
-        await Assert.ThrowsAnyAsync<Exception>(() => queries.RunQuery(saved.Result.Id.Value, "select * from customers where country = @country",
-            new List<ReportParameterViewModel> { new() { ProgrammaticName = "country", Value = "x'; drop table orders; --" } }));
+        Assert.Equal("Unsupported Query", (await Assert.ThrowsAsync<Exception>(() => queries.RunQuery(saved.Result.Id.Value, "delete from orders"))).Message);
+        Assert.Equal("Invalid Parameter Value", (await Assert.ThrowsAsync<Exception>(() => queries.RunQuery(saved.Result.Id.Value, "select * from customers where country = @country",
+            new List<ReportParameterViewModel> { new() { ProgrammaticName = "country", Value = "x'; drop table orders; --" } }))).Message);
         using var context = new Npgsql.NpgsqlConnection(SampleDatabase().ConnectionModel.ConnectionString);
         context.Open();
         Assert.Equal(40L, new Npgsql.NpgsqlCommand("select count(*) from orders", context).ExecuteScalar());

@@ -1,5 +1,3 @@
-using System.Net;
-using System.Net.Sockets;
 using Bridatec.Common.ServiceResult;
 using Bridatec.Data.Pocos;
 using Bridatec.Data.ViewModels;
@@ -75,11 +73,12 @@ public class DashboardTests : IClassFixture<BridatecFactory>
     }
 
     [Fact]
-    public async Task AServerSideSectionPagesCountsUsesItsParameterAndReportsABadQuery()
+    public async Task AServerSideSectionRunsItsPriorQueryPagesCountsUsesItsParameterAndReportsABadQuery()
     {
         using var scope = _factory.SignedInScope();
         var dashboards = scope.ServiceProvider.GetRequiredService<IDashboardService>();
-        var section = await Section(scope.ServiceProvider, ReportComponentType.GridServerside.Id, "select * from orders where ship_country = @country order by order_id");
+        var section = await Section(scope.ServiceProvider, ReportComponentType.GridServerside.Id, "select * from temp_orders where ship_country = @country order by order_id");
+        section.PriorQuery = "create temporary table temp_orders as select * from orders";
         var parameters = new List<ReportParameterViewModel> { new() { ProgrammaticName = "country", Value = "Germany", DataTypeCodeId = DataType.String.Id } };
 
         var page = await dashboards.GenerateReportDapper(section, parameters);

@@ -1,3 +1,5 @@
+using System.Net.Http.Json;
+using Bridatec.Common.ServiceResult;
 using Xunit;
 
 namespace Bridatec.Tests;
@@ -20,5 +22,17 @@ public class HostTests : IClassFixture<BridatecFactory>
 
         Assert.Contains("_framework/blazor.server.js", html);
         Assert.Contains("<!--Blazor:", html);
+    }
+
+    [Fact]
+    public async Task AnUploadedImageIsServedFromTheAddressItAnswers()
+    {
+        var client = _factory.CreateClient();
+        var image = new byte[] { 0x89, 0x50, 0x4E, 0x47, 1, 2, 3 };
+        using var form = new MultipartFormDataContent { { new ByteArrayContent(image), "file", "logo.png" } };
+
+        var answer = await (await client.PostAsync("/upload/image", form)).Content.ReadFromJsonAsync<ServiceResult<string>>();
+
+        Assert.Equal(image, await client.GetByteArrayAsync(answer.Result));
     }
 }

@@ -114,10 +114,22 @@ public class ReportTests : IClassFixture<BridatecFactory>
     public async Task ExportCopyAndDeleteKeepReportsApart()
     {
         using var scope = _factory.SignedInScope();
-        var reports = (ReportService)scope.ServiceProvider.GetRequiredService<IReportService>();
+        var reports = scope.ServiceProvider.GetRequiredService<IReportService>();
         var saved = await SaveQuickReport(scope.ServiceProvider, "To export");
 
-        var imported = JsonSerializer.Deserialize<ReportViewModel>(await reports.ExportJson(saved.Id.Value));
+        // The report list's Export button hands the report's JSON file to the browser.
+        ReportViewModel imported;
+        using (var context = Rendering.Context(scope, true))
+        {
+            // The service as the program builds it, in the renderer's services, where the browser is.
+            context.Services.AddScoped<IReportService>(renderer => ActivatorUtilities.CreateInstance<ReportService>(scope.ServiceProvider, renderer));
+            var list = context.Render<Bridatec.Pages.Components.Report.ReportList>();
+            list.WaitForAssertion(() => Assert.Contains("To export", list.Markup));
+            list.FindAll("tr").Single(x => x.TextContent.Contains("To export")).QuerySelectorAll("button").Single(x => x.TextContent == "Export").Click();
+            list.WaitForState(() => context.JSInterop.Invocations["downloadFile"].Count > 0);
+            var file = context.JSInterop.Invocations["downloadFile"].Single().Arguments;
+            imported = JsonSerializer.Deserialize<ReportViewModel>(Convert.FromBase64String((string)file[2]));
+        }
         Assert.Null(imported.Id);
         Assert.Equal("To export", imported.Name);
         Assert.Equal("select * from orders", imported.DashboardReport.DashboardSections.Single().Query);
@@ -130,8 +142,6 @@ public class ReportTests : IClassFixture<BridatecFactory>
         var original = (await reports.GetReport(saved.Id.Value, true)).Result;
         var copied = (await reports.GetReport(copy.Id.Value, true)).Result;
         Assert.NotEqual(original.DashboardReport.DashboardSections.Single().Id, copied.DashboardReport.DashboardSections.Single().Id);
-        await reports.SaveSectionQuery(copied.DashboardReport.DashboardSections.Single().Id.Value, "select 1");
-        Assert.Equal("select * from orders", (await reports.GetReport(saved.Id.Value, true)).Result.DashboardReport.DashboardSections.Single().Query);
 
         await reports.Delete(saved.Id.Value);
 

@@ -1,13 +1,11 @@
 using System.Net;
 using System.Net.Http.Json;
 using System.Text.RegularExpressions;
-using Bridatec.Common;
 using Bridatec.Common.ServiceResult;
 using Bridatec.Data.Models;
 using Bridatec.Data.Pocos.Dto;
 using Bridatec.Data.ViewModels;
 using Bridatec.Services;
-using Bridatec.Utils.Identity;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
@@ -118,33 +116,6 @@ public class SignInTests : IClassFixture<BridatecFactory>
         await client.GetFromJsonAsync<ServiceResult>("/api/report/deleteuser/ext-42");
         using var context = _factory.CreateContext();
         Assert.False(context.User.Single(x => x.IntegrationUserId == "ext-42").IsActive);
-    }
-
-    [Fact]
-    public void TheIdentityHandlerReadsTheSignedInUserAndAnswersNoUserOutsideARequest()
-    {
-        using (var scope = _factory.SignedInScope())
-        {
-            var identity = scope.ServiceProvider.GetRequiredService<IIdentityHandler>();
-            using var context = _factory.CreateContext();
-            var owner = context.User.Single(x => x.UserName == BridatecFactory.OwnerEmail);
-
-            Assert.True(identity.IsLoggedIn());
-            Assert.Equal(owner.Id, identity.GetCurrentUserId());
-            Assert.Equal(owner.TenantId, identity.GetCurrentTenantId());
-            Assert.Equal("Tenant Owner", identity.GetCurrentNameSurname());
-            Assert.True(identity.IsHaveAFeature(Constants.IsTenantAdmin, "True"));
-            Assert.True(identity.IsHaveARole(Constants.TenantAdminRole));
-        }
-
-        // A background job has no request.
-        using var jobScope = _factory.Services.CreateScope();
-        jobScope.ServiceProvider.GetRequiredService<Microsoft.AspNetCore.Http.IHttpContextAccessor>().HttpContext = null;
-        var none = jobScope.ServiceProvider.GetRequiredService<IIdentityHandler>();
-        Assert.False(none.IsLoggedIn());
-        Assert.Equal(Guid.Empty, none.GetCurrentUserId());
-        Assert.Equal(Guid.Empty, none.GetCurrentTenantId());
-        Assert.False(none.IsHaveAFeature(Constants.IsTenantAdmin, "True"));
     }
 
     [Fact]

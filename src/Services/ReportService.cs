@@ -45,13 +45,6 @@ namespace Bridatec.Services
 
         private bool IsTenantAdmin => _identityHandler.IsHaveAFeature(Constants.IsTenantAdmin, true.ToString());
 
-        private static void MarkNew(ModelBase entity)
-        {
-            entity.Id = Guid.NewGuid();
-            entity.IsActive = true;
-            entity.DateCreated = DateTime.Now;
-        }
-
         /// <summary>Maps a report and puts its parts in order; the AI part's table lists are read back.</summary>
         private ReportViewModel ToViewModel(Report report)
         {
@@ -162,8 +155,7 @@ namespace Bridatec.Services
             else
             {
                 report = _mapper.Map<Report>(vm);
-                MarkNew(report);
-                context.Report.Add(report);
+                unitOfWork.ReportRepository.Insert(report);
             }
             report.TenantId = tenantId.Value;
             report.DateModified = vm.Id.HasValue ? DateTime.Now : null;
@@ -178,40 +170,20 @@ namespace Bridatec.Services
             foreach (var tag in await context.Tag.Where(x => tagIds.Contains(x.Id) && x.TenantId == tenantId).ToListAsync())
                 report.Tags.Add(tag);
 
-            SaveParameters(report, vm.ReportParameters ?? new List<ReportParameterViewModel>());
+            SaveParameters(unitOfWork, report, vm.ReportParameters ?? new List<ReportParameterViewModel>());
 
             if (vm.DataServeTypeCodeId == DataServeType.AI.Id && vm.AIReport != null)
             {
-                if (report.AIReport == null)
-                {
-                    report.AIReport = _mapper.Map<AIReport>(vm.AIReport);
-                    MarkNew(report.AIReport);
-                }
-                else
-                    _mapper.Map(vm.AIReport, report.AIReport);
+                report.AIReport = SavePart(unitOfWork, vm.AIReport, report.AIReport);
                 report.AIReport.TokenCount = Integrations.PromptGenerator.CountTokens(report.AIReport.Prompt);
             }
             else if (vm.DataServeTypeCodeId == DataServeType.Dashboard.Id && vm.DashboardReport != null)
             {
-                if (report.DashboardReport == null)
-                {
-                    report.DashboardReport = _mapper.Map<DashboardReport>(vm.DashboardReport);
-                    MarkNew(report.DashboardReport);
-                }
-                else
-                    _mapper.Map(vm.DashboardReport, report.DashboardReport);
-                SaveSections(report.DashboardReport, vm.DashboardReport.DashboardSections);
+                report.DashboardReport = SavePart(unitOfWork, vm.DashboardReport, report.DashboardReport);
+                SaveSections(unitOfWork, report.DashboardReport, vm.DashboardReport.DashboardSections);
             }
             else if (vm.DataServeTypeCodeId == DataServeType.Email.Id && vm.EmailReport != null)
-            {
-                if (report.EmailReport == null)
-                {
-                    report.EmailReport = _mapper.Map<EmailReport>(vm.EmailReport);
-                    MarkNew(report.EmailReport);
-                }
-                else
-                    _mapper.Map(vm.EmailReport, report.EmailReport);
-            }
+                report.EmailReport = SavePart(unitOfWork, vm.EmailReport, report.EmailReport);
 
             // The job is registered before the report is stored, so an invalid cron stores nothing.
             try
@@ -229,8 +201,18 @@ namespace Bridatec.Services
             return new ServiceResultBuilder<ReportViewModel>().BuildSuccess(ToViewModel(await readBack.ReportRepository.GetForEdit(report.Id, tenantId.Value)));
         }
 
+        /// <summary>Maps a report's AI, dashboard or e-mail part onto the stored one, or adds it as a new one.</summary>
+        private T SavePart<TViewModel, T>(UnitOfWorkWrapper unitOfWork, TViewModel vm, T stored) where T : ModelBase
+        {
+            if (stored != null)
+                return _mapper.Map(vm, stored);
+            var added = _mapper.Map<T>(vm);
+            unitOfWork.ReportRepository.Insert(added);
+            return added;
+        }
+
         /// <summary>Adds, updates and removes the report's parameters to match the given ones.</summary>
-        private void SaveParameters(Report report, List<ReportParameterViewModel> parameters)
+        private void SaveParameters(UnitOfWorkWrapper unitOfWork, Report report, List<ReportParameterViewModel> parameters)
         {
             foreach (var stale in report.ReportParameters.Where(x => !parameters.Any(p => p.Id == x.Id)).ToList())
                 report.ReportParameters.Remove(stale);
@@ -243,13 +225,13 @@ namespace Bridatec.Services
                     continue;
                 }
                 var added = _mapper.Map<ReportParameter>(parameter);
-                MarkNew(added);
+                unitOfWork.ReportRepository.Insert(added);
                 report.ReportParameters.Add(added);
             }
         }
 
         /// <summary>Adds, updates and removes the dashboard's sections; a section keeps its user-defined reports.</summary>
-        private void SaveSections(DashboardReport dashboard, List<DashboardSectionViewModel> sections)
+        private void SaveSections(UnitOfWorkWrapper unitOfWork, DashboardReport dashboard, List<DashboardSectionViewModel> sections)
         {
             foreach (var stale in dashboard.DashboardSections.Where(x => !sections.Any(s => s.Id == x.Id)).ToList())
                 dashboard.DashboardSections.Remove(stale);
@@ -267,7 +249,7 @@ namespace Bridatec.Services
                 }
                 var added = _mapper.Map<DashboardSection>(section);
                 added.UserDefinedReports = new List<UserDefinedReport>();
-                MarkNew(added);
+                unitOfWork.ReportRepository.Insert(added);
                 added.Order = i;
                 dashboard.DashboardSections.Add(added);
             }
@@ -385,9 +367,11 @@ namespace Bridatec.Services
 
         public void AddAllEmailReportsToQueue()
         {
-            using var context = _dbFactory.CreateDbContext();
-            foreach (var report in new Data.Repositories.ReportRepository(context).GetEmailReportList().Where(x => x.EmailReport != null))
-                _emailReportService.AddMailReportJob(MailJobId(report.Id), report.Id, report.EmailReport.Cron, report.TenantId);
+            // The method is synchronous: the wrapper's context is disposed as a plain DbContext.
+            var unitOfWork = new UnitOfWorkWrapper(_dbFactory);
+            using (unitOfWork._context)
+                foreach (var report in unitOfWork.ReportRepository.GetEmailReportList().Where(x => x.EmailReport != null))
+                    _emailReportService.AddMailReportJob(MailJobId(report.Id), report.Id, report.EmailReport.Cron, report.TenantId);
         }
 
         public async Task<ServiceResult> UserHasPermissionToView(Guid id)

@@ -12,7 +12,7 @@ window.BridatecApp = {
     }
 };
 
-// The first commit has no onboarding content: nothing to show.
+// Starts the onboarding tour of the shell; there are no tour steps, so it shows nothing.
 window.Onboarding = { init: function () { } };
 
 window.expandSidebar = function () {

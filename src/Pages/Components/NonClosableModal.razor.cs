@@ -1,0 +1,8 @@
+using Microsoft.AspNetCore.Components;
+
+namespace Bridatec.Pages.Components;
+
+public partial class NonClosableModal
+{
+    protected override bool Closable => false;
+}
