@@ -1,3 +1,4 @@
+using System.Globalization;
 using Bridatec.Common;
 using Bridatec.Common.ServiceResult;
 using Bridatec.Data.Models;
@@ -6,7 +7,7 @@ using Bridatec.Services;
 using FluentValidation;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.Localization;
+using Bunit;
 using Xunit;
 
 namespace Bridatec.Tests;
@@ -92,18 +93,23 @@ public class SettingsTests : IClassFixture<NotTruncatedFactory>
     }
 
     [Fact]
-    public void BothAppTypesReadTheSameTextsAndValidatorsUseThem()
+    public void ScreensAndValidatorsReadTurkishTextsUnderTurkishAndEnglishOnesUnderEnglish()
     {
-        var factory = _factory.Services.GetRequiredService<IStringLocalizerFactory>();
-        var component = factory.Create(typeof(App));
-        var resource = factory.Create(typeof(Resources.App));
-
-        Assert.Equal("Page not found", component["404NotFoundTitle"].Value);
-        Assert.Equal(resource["404NotFoundTitle"].Value, component["404NotFoundTitle"].Value);
-        Assert.False(component["Save"].ResourceNotFound);
-
-        var message = new UserViewModelValidator().Validate(new UserViewModel()).Errors.First(x => x.PropertyName == nameof(UserViewModel.Email)).ErrorMessage;
-        Assert.Equal(string.Format(Resources.App.Required, Resources.App.Email), message);
-        Assert.Equal("Email is required.", message);
+        using var scope = _factory.SignedInScope();
+        var culture = CultureInfo.CurrentUICulture;
+        try
+        {
+            foreach (var (name, connections, required) in new[] { ("tr-TR", "Bağlantılar", "Ad zorunludur."), ("en-US", "Connections", "Name is required.") })
+            {
+                CultureInfo.CurrentUICulture = new CultureInfo(name);
+                using var context = Rendering.Context(scope, true);
+                Assert.Equal(connections, context.Render<Bridatec.Pages.Settings.SettingsMenu>().Find("a").TextContent.Trim());
+                Assert.Equal(required, new TagViewModelValidator().Validate(new TagViewModel { Color = "#000000" }).Errors.Single().ErrorMessage);
+            }
+        }
+        finally
+        {
+            CultureInfo.CurrentUICulture = culture;
+        }
     }
 }
