@@ -137,7 +137,7 @@ public class SfGrid<TValue> : ComponentBase, IGridParent
     private (List<string> Fields, List<object[]> Rows) ExportData()
     {
         var fields = _columns?.Columns.Select(x => x.Field).ToList() ?? new List<string>();
-        var rows = SortedRows().Select(row => fields.Select(field => ValueOf(row, field) is DateOnly date ? date.ToDateTime(TimeOnly.MinValue) : ValueOf(row, field)).ToArray()).ToList();
+        var rows = SortedRows().Select(row => fields.Select(field => Bridatec.Data.Extensions.AsCell(ValueOf(row, field))).ToArray()).ToList();
         return (fields, rows);
     }
 
