@@ -65,6 +65,11 @@ public class CachingTests : IClassFixture<BridatecFactory>
         Assert.Equal(8, CountRows(table));
         await caching.FillCache(cache.Id.Value);
         Assert.Equal(8, CountRows(table));
+        // A refused edit leaves the filled table as it was.
+        var badEdit = cacheOf(table, "every hour");
+        badEdit.Id = cache.Id;
+        Assert.Equal(ServiceResultStatusEnum.Error, (await caching.Save(badEdit)).Status);
+        Assert.Equal(8, CountRows(table));
 
         var jobs = () => JobStorage.Current.GetConnection().GetRecurringJobs().Select(x => x.Id).ToList();
         Assert.Contains(CachingService.RefreshJobId(cache.Id.Value), jobs());

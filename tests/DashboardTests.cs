@@ -164,8 +164,11 @@ public class DashboardTests : IClassFixture<BridatecFactory>
         var page = context.Render<Bridatec.Pages.Components.Report.DashboardView>();
         page.WaitForAssertion(() => Assert.Contains(page.FindAll("select option"), x => x.TextContent == "Grid (client side)"));
         page.Find("input.form-control").Change("Bunit dashboard");
-        var types = page.FindAll("select").Last();
-        types.Change(types.QuerySelectorAll("option").Single(x => x.TextContent == "Grid (client side)").GetAttribute("value"));
+        page.InvokeAsync(() =>
+        {
+            var types = page.FindAll("select").Last();
+            types.Change(types.QuerySelectorAll("option").Single(x => x.TextContent == "Grid (client side)").GetAttribute("value"));
+        }).GetAwaiter().GetResult();
         page.FindAll("button").Single(x => x.TextContent.Trim() == "Add").Click();
         page.FindAll("button").Single(x => x.TextContent.Trim() == "Run query").Click();
 

@@ -88,7 +88,7 @@ public class SettingsTests : IClassFixture<NotTruncatedFactory>
         using var scope = _factory.SignedInScope();
         var empty = scope.ServiceProvider.GetRequiredService<IValidator<AIModelViewModel>>().Validate(new AIModelViewModel());
 
-        Assert.Equal(new[] { nameof(AIModelViewModel.AIConnectionSourceCodeId), nameof(AIModelViewModel.Name), nameof(AIModelViewModel.ProgrammaticName), nameof(AIModelViewModel.TokenLimit) },
+        Assert.Equal(new[] { nameof(AIModelViewModel.AIConnectionSourceCodeId), nameof(AIModelViewModel.Name), nameof(AIModelViewModel.ProgrammaticName), nameof(AIModelViewModel.TokenLimit), nameof(AIModelViewModel.PromptTemplate) },
             empty.Errors.Select(x => x.PropertyName));
     }
 

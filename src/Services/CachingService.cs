@@ -78,6 +78,18 @@ namespace Bridatec.Services
             }
             cache.TenantId = tenantId;
 
+            // The job is registered before the table is made and the cache stored, so an invalid cron changes nothing.
+            try
+            {
+                if (!string.IsNullOrWhiteSpace(cache.Cron))
+                    RecurringJob.AddOrUpdate(RefreshJobId(cache.Id), () => FillCache(cache.Id), cache.Cron);
+                else
+                    RecurringJob.RemoveIfExists(RefreshJobId(cache.Id));
+            }
+            catch (ArgumentException ex)
+            {
+                return new ServiceResultBuilder<bool>().BuildError(ex.Message);
+            }
             try
             {
                 await using var duckDb = new DuckDBConnection(DuckDBConnectionString);
@@ -87,19 +99,6 @@ namespace Bridatec.Services
                 await command.ExecuteNonQueryAsync();
             }
             catch (Exception ex)
-            {
-                return new ServiceResultBuilder<bool>().BuildError(ex.Message);
-            }
-
-            // The job is registered before the cache is stored, so an invalid cron stores nothing.
-            try
-            {
-                if (!string.IsNullOrWhiteSpace(cache.Cron))
-                    RecurringJob.AddOrUpdate(RefreshJobId(cache.Id), () => FillCache(cache.Id), cache.Cron);
-                else
-                    RecurringJob.RemoveIfExists(RefreshJobId(cache.Id));
-            }
-            catch (ArgumentException ex)
             {
                 return new ServiceResultBuilder<bool>().BuildError(ex.Message);
             }

@@ -197,7 +197,10 @@ public partial class DashboardView
             return;
         try
         {
-            parameter.ParamDropdown = await DashboardService.GetAutocompleteResult(text, parameter, _report.ReportParameters);
+            var suggestions = await DashboardService.GetAutocompleteResult(text, parameter, _report.ReportParameters);
+            // An answer for an earlier text arrives late; only the one for the text still in the box is kept.
+            if (parameter.Value == text)
+                parameter.ParamDropdown = suggestions;
         }
         catch (Exception ex)
         {
