@@ -101,12 +101,13 @@ public class DashboardTests : IClassFixture<BridatecFactory>
     {
         using var scope = _factory.SignedInScope();
         var dashboards = scope.ServiceProvider.GetRequiredService<IDashboardService>();
-        var section = await Section(scope.ServiceProvider, ReportComponentType.GridClientside.Id, "select product_name, units_in_stock from products order by product_id");
+        var section = await Section(scope.ServiceProvider, ReportComponentType.GridClientside.Id, "select product_name, units_in_stock, 123456.79::real as price from products order by product_id");
         section.TotalColumns = "units_in_stock";
 
         using var package = await dashboards.GenerateExcelReport(section, new List<ReportParameterViewModel>());
         var sheet = package.Workbook.Worksheets.Single();
         Assert.Equal("Chai", sheet.Cells[2, 1].Value);
+        Assert.Equal(123456.79, sheet.Cells[2, 3].Value);
         Assert.Equal(301L, Convert.ToInt64(sheet.Cells[10, 2].Value));
         Assert.True(sheet.Cells[10, 2].Style.Font.Bold);
 
