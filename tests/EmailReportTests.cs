@@ -9,7 +9,9 @@ using Bridatec.Services.BackgroundJobs.Jobs;
 using Hangfire;
 using Hangfire.Storage;
 using Microsoft.Extensions.DependencyInjection;
+using MimeKit;
 using netDumbster.smtp;
+using OfficeOpenXml;
 using Xunit;
 using static Bridatec.Data.Enums.Enums;
 
@@ -29,7 +31,7 @@ public class EmailReportTests : IClassFixture<BridatecFactory>, IDisposable
 
     public void Dispose() => _smtp.Dispose();
 
-    private async Task<ReportViewModel> SaveEmailReport(IServiceProvider services, bool separately, int? mailPort = null)
+    private async Task<ReportViewModel> SaveEmailReport(IServiceProvider services, bool separately, int? mailPort = null, string query = "select * from customers")
     {
         await services.GetRequiredService<ISettingsService>().SaveMailSettings(new MailSettingsViewModel
         {
@@ -63,7 +65,7 @@ public class EmailReportTests : IClassFixture<BridatecFactory>, IDisposable
             EmailReport = new EmailReportViewModel
             {
                 DataConnectionId = connection.Id.Value,
-                Query = separately ? "select * from customers where country = @country" : "select * from customers",
+                Query = separately ? "select * from customers where country = @country" : query,
                 Cron = "0 7 * * *",
                 SendSeparately = separately
             },
@@ -114,6 +116,24 @@ public class EmailReportTests : IClassFixture<BridatecFactory>, IDisposable
         Assert.Equal("Daily Customers", mail.Headers["Subject"]);
         Assert.Equal(2, mail.ToAddresses.Length);
         Assert.Contains(mail.MessageParts, x => x.HeaderData.Contains(".xlsx"));
+    }
+
+    [Fact]
+    public async Task AReportWhoseQueryFindsNoRowsStillMailsAnEmptyResultsSheet()
+    {
+        using var scope = _factory.SignedInScope();
+        var report = await SaveEmailReport(scope.ServiceProvider, false, query: "select * from orders where order_id < 0");
+        var tenantId = _factory.CreateContext().Tenant.First().Id;
+
+        using (var jobScope = _factory.Services.CreateScope())
+            await ActivatorUtilities.CreateInstance<EmailReportService>(jobScope.ServiceProvider).SendReport(report.Id.Value, tenantId);
+
+        var mail = MimeMessage.Load(new MemoryStream(System.Text.Encoding.ASCII.GetBytes(Assert.Single(_smtp.ReceivedEmail).Data)));
+        var attachment = new MemoryStream();
+        mail.Attachments.OfType<MimePart>().Single().Content.DecodeTo(attachment);
+        attachment.Position = 0;
+        using var workbook = new ExcelPackage(attachment);
+        Assert.Null(workbook.Workbook.Worksheets["Results"].Dimension);
     }
 
     [Fact]

@@ -113,6 +113,11 @@ public class SignInTests : IClassFixture<BridatecFactory>
         var parameter = Assert.Single(user.Result.Dto.Parameters);
         Assert.Equal(("Region", "North"), (parameter.ParameterName, parameter.Value));
 
+        // A password the Identity rules refuse is an error, and the old one still signs in.
+        var refused = await (await client.PostAsJsonAsync("/api/report/updatepassword", new IntegrationUserPasswordDto { Id = "ext-42", NewPassword = "abc" })).Content.ReadFromJsonAsync<ServiceResult>();
+        Assert.Equal(ServiceResultStatusEnum.Error, refused.Status);
+        Assert.True((await SignIn(_factory.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false }), "partner@example.com", "secret1")).signedIn);
+
         await client.GetFromJsonAsync<ServiceResult>("/api/report/deleteuser/ext-42");
         using var context = _factory.CreateContext();
         Assert.False(context.User.Single(x => x.IntegrationUserId == "ext-42").IsActive);

@@ -212,10 +212,12 @@ namespace Bridatec.Api
                 if (!string.IsNullOrWhiteSpace(value.NewPassword))
                 {
                     // Generating a reset token and redeeming it at once sets the new password
-                    // without needing the old one.
+                    // without needing the old one. A password the Identity rules refuse ends in
+                    // the error below.
                     var resetPasswordToken = await _userManager.GeneratePasswordResetTokenAsync(model);
-                    await _userManager.ResetPasswordAsync(model, resetPasswordToken, value.NewPassword!);
-                    return new ServiceResultBuilder().BuildSuccess();
+                    var result = await _userManager.ResetPasswordAsync(model, resetPasswordToken, value.NewPassword!);
+                    if (result.Succeeded)
+                        return new ServiceResultBuilder().BuildSuccess();
                 }
 
                 return new ServiceResultBuilder().BuildError("Invalid Password");

@@ -104,7 +104,7 @@ public class ReportDesigner : ComponentBase
     /// <summary>
     /// Holds the tree's checked objects, both TableItem leaves and TableView groups.
     /// </summary>
-    IEnumerable<object> _checkedTableViews;
+    IEnumerable<object> _checkedTableViews = new List<object>();
 
     #endregion
 
@@ -489,7 +489,10 @@ public class ReportDesigner : ComponentBase
         }
 
         var connection = AIConnectionList.FirstOrDefault(x => x.Id == _selectedReport.AIReport.AIConnectionId);
-        AIModelList = await AIReportService.GetModelList<StandartDropdownViewModel>(connection.ConnectionSourceCodeId
+        // A cleared connection empties the model list without a lookup.
+        AIModelList = connection == null
+            ? new List<StandartDropdownViewModel>()
+            : await AIReportService.GetModelList<StandartDropdownViewModel>(connection.ConnectionSourceCodeId
             .Value);
 
         await JSRuntime.InvokeVoidAsync("BlockUI.unblock");
@@ -676,10 +679,13 @@ public class ReportDesigner : ComponentBase
         _selectedReport.AIReport.SelectedViews =
             _checkedTableViews.Where(x => x.GetType().Name == "TableItem" && ((TableItem)x).Type == "View").Select(x => ((TableItem)x).Name).ToList();
 
-        // With nothing selected, the prompt is cleared and TokenCount set to 0, and no connection
-        // lookups or prompt generation happen.
-        if ((_selectedReport.AIReport.SelectedTables == null || !_selectedReport.AIReport.SelectedTables.Any())
+        // With nothing selected, or with the data connection, the AI connection or the model not
+        // chosen, the prompt is cleared and TokenCount set to 0, and no connection lookups or
+        // prompt generation happen; the validators then answer for the missing choices.
+        if (((_selectedReport.AIReport.SelectedTables == null || !_selectedReport.AIReport.SelectedTables.Any())
             && (_selectedReport.AIReport.SelectedViews == null || !_selectedReport.AIReport.SelectedViews.Any()))
+            || _selectedReport.AIReport.DataConnectionId == null || _selectedReport.AIReport.AIConnectionId == null
+            || _selectedReport.AIReport.AIModelId == null)
         {
             _selectedReport.AIReport.Prompt = null;
             _selectedReport.AIReport.TokenCount = 0;

@@ -131,8 +131,8 @@ public class EmailReportService : IEmailReportService
     private async Task SendMail(ExcelPackage package, string reportName, List<EmailAddress> mails)
     {
 
-        // The workbook is serialized to bytes here, so an empty package, one built from no rows,
-        // is still attached.
+        // The workbook is serialized to bytes here, so one built from no rows, with its empty
+        // "Results" sheet, is still attached.
         var ms = new MemoryStream(package.GetAsByteArray());
         var settings = await _settingsService.GetMailSettings();
         settings.Template.FillMessageParameters(reportName);
@@ -154,7 +154,7 @@ public class EmailReportService : IEmailReportService
 
     /// <summary>
     /// Builds a one-sheet workbook from the report query. If the query returns no rows, the
-    /// workbook has no worksheets at all.
+    /// workbook has one empty "Results" sheet.
     /// </summary>
     private async Task<ExcelPackage> GenerateExcel(EmailReport emailReport
         , List<ReportParameterViewModel> parameters
@@ -184,9 +184,9 @@ public class EmailReportService : IEmailReportService
 
         var table = results.Items.ConvertToDatatable();
         ExcelPackage package = new ExcelPackage();
+        var ws = package.Workbook.Worksheets.Add("Results");
         if (table.Rows.Count != 0)
         {
-            var ws = package.Workbook.Worksheets.Add("Results");
             ws.Cells["A1"].LoadFromDataTable(table, true);
             // Excel columns are 1-based, so count tracks the table column index plus one.
             var count = 1;

@@ -218,10 +218,8 @@ public class DynamicGridClientSide : ComponentBase, IClientSideGrid
         Data = data;
         if (_firstRender || forceReload)
         {
-            // The list is comma-split with no trimming, so "A, B" yields " B", which matches no
-            // field.
             if (totalColumns != null)
-                TotalColumns = totalColumns.Split(",").ToList();
+                TotalColumns = totalColumns.Split(",").Select(x => x.Trim()).ToList();
             // DynamicQuery is reset before fields are re-added from the new first record.
             DynamicQuery.New();
             if (Data.Count > 0)

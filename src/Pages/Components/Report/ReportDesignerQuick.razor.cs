@@ -355,8 +355,8 @@ public class ReportDesignerQuick : ComponentBase
                 }
             }
             // Each pass through step 0 replaces DashboardReport, so going back to step 0 discards
-            // earlier section settings. The one full-width section is what steps 3 to 5 and
-            // OnDatabaseConnectionSelected index as [0].
+            // earlier section settings but keeps the chosen connection. The one full-width section
+            // is what steps 3 to 5 and OnDatabaseConnectionSelected index as [0].
             if (Model.DataServeTypeCodeId == DataServeType.Dashboard.Id)
             {
                 Model.DashboardReport = new DashboardReportViewModel();
@@ -364,7 +364,8 @@ public class ReportDesignerQuick : ComponentBase
                 {
                     Order = 1,
                     ColumnCss = "col-md-12",
-                    Culture = "en-US"
+                    Culture = "en-US",
+                    ConnectionId = Model.ConnectionId
                 });
             }
         }
