@@ -50,6 +50,8 @@ public class ConnectionTests : IClassFixture<BridatecFactory>
         }
         var read = await service.Get(id);
         Assert.Equal("secret-password", read.ConnectionModel.Password);
+        // The key pair is read from the Keys folder, not shipped inside the binary.
+        Assert.DoesNotContain(typeof(Program).Assembly.GetManifestResourceNames(), x => x.EndsWith(".key"));
         Assert.Equal("PostgreSQL", read.ConnectionSourceDisplayName);
         Assert.Contains(await service.GetList(ConnectionSourceType.Database.Id), x => x.Id == id);
         Assert.DoesNotContain(await service.GetList(ConnectionSourceType.AI.Id), x => x.Id == id);
@@ -58,6 +60,18 @@ public class ConnectionTests : IClassFixture<BridatecFactory>
 
         Assert.Equal(id, deleted.Result);
         Assert.DoesNotContain(await service.GetList(), x => x.Id == id);
+    }
+
+    [Fact]
+    public void AesEncrypterDecryptsWhatItEncryptsAndRepeatedBlocksLookDifferent()
+    {
+        var aes = new Bridatec.Utils.AesEncrypter("0123456789abcdef0123456789abcdef");
+        var plain = new string('A', 32) + "ü";
+
+        var cipher = Convert.FromBase64String(aes.Encrypt(System.Text.Encoding.UTF8.GetBytes(plain)));
+
+        Assert.Equal(plain, aes.Decrypt(cipher));
+        Assert.NotEqual(cipher[16..32], cipher[32..48]);
     }
 
     [Fact]

@@ -20,6 +20,7 @@ public class SignInTests : IClassFixture<BridatecFactory>
     public SignInTests(BridatecFactory factory)
     {
         _factory = factory;
+        factory.Settings["AppSettings:LoginOutsideWithIntegratedUserIdEnabled"] = "true";
     }
 
     /// <summary>Signs in through the stock sign-in page; true when the sign-in cookie is set.</summary>
@@ -112,6 +113,14 @@ public class SignInTests : IClassFixture<BridatecFactory>
         Assert.Equal("Partner User", user.Result.Dto.NameSurname);
         var parameter = Assert.Single(user.Result.Dto.Parameters);
         Assert.Equal(("Region", "North"), (parameter.ParameterName, parameter.Value));
+        Assert.Equal(ServiceResultStatusEnum.Error, (await client.GetFromJsonAsync<ServiceResult<UserParameterResultDto>>("/api/report/getparameter/NoSuchParameter")).Status);
+
+        // The integrating system signs its user in with the API key; a caller without it is refused.
+        var browser = _factory.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
+        Assert.Equal(HttpStatusCode.Unauthorized, (await browser.GetAsync("/api/auth/loginoutside/ext-42")).StatusCode);
+        browser.DefaultRequestHeaders.Add("ApiKey", ApiKey);
+        var outside = await browser.GetAsync("/api/auth/loginoutside/ext-42");
+        Assert.Contains(outside.Headers.GetValues("Set-Cookie"), x => x.StartsWith(".AspNetCore.Identity.Application="));
 
         // A password the Identity rules refuse is an error, and the old one still signs in.
         var refused = await (await client.PostAsJsonAsync("/api/report/updatepassword", new IntegrationUserPasswordDto { Id = "ext-42", NewPassword = "abc" })).Content.ReadFromJsonAsync<ServiceResult>();

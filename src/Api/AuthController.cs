@@ -149,7 +149,8 @@ namespace Bridatec.Api
         [HttpGet("loginoutside/{id}")]
         public async Task<IActionResult> LoginOutside(string id)
         {
-            if (!_appSettings.LoginOutsideWithIntegratedUserIdEnabled)
+            // The integrating system vouches for the user with the integration API's key.
+            if (!_appSettings.LoginOutsideWithIntegratedUserIdEnabled || Request.Headers["ApiKey"] != _appSettings.ApiKey)
             {
                 return Unauthorized();
             }

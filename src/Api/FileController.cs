@@ -22,7 +22,7 @@ namespace Bridatec.Api
         {
             try
             {
-                var newFileName = $"{file.FileName}_{Guid.NewGuid()}{Path.GetExtension(file.FileName)}";
+                var newFileName = $"{Path.GetFileName(file.FileName)}_{Guid.NewGuid()}{Path.GetExtension(file.FileName)}";
                 using (FileStream fileStream = new FileStream(Path.Combine(_environment.WebRootPath, "upload", newFileName), FileMode.Create))
                 {
                     file.CopyTo(fileStream);

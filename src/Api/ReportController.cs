@@ -87,10 +87,12 @@ namespace Bridatec.Api
                 return new ServiceResultBuilder<UserParameterResultDto>().BuildError("Forbidden Access");
 
             var item = await _dbContext.UserParameter.AsQueryable().FirstOrDefaultAsync(x => x.Name == name);
+            if (item is null)
+                return new ServiceResultBuilder<UserParameterResultDto>().BuildError("Invalid Parameter");
             var result = new UserParameterResultDto();
             result.Dto.Add(new IntegrationUserParameterDto()
             {
-                Id = item!.Id,
+                Id = item.Id,
                 Name = item.Name
             });
             return new ServiceResultBuilder<UserParameterResultDto>().BuildSuccess(result);
@@ -261,7 +263,7 @@ namespace Bridatec.Api
                 using (var command = connection.CreateCommand())
                 {
                     // Create a table and insert values
-                    command.CommandText = "CREATE TABLE integers(foo INTEGER, bar INTEGER);";
+                    command.CommandText = "CREATE OR REPLACE TABLE integers(foo INTEGER, bar INTEGER);";
                     int res = command.ExecuteNonQuery();
 
                     command.CommandText = "INSERT INTO integers VALUES (3, 4), (5, 6), (7, 8);";

@@ -100,9 +100,9 @@ public class EmailReportService : IEmailReportService
                     // over.
                     foreach (var item in paramsVm.Where(x => x.ParameterTypeCodeId == ReportParameterType.ExternalParameter.Id))
                         item.Value = userFilterParameters.FirstOrDefault(x => x.UserParameterId == item.UserParameterId)?.Value;
+                    // The previous user's workbook is disposed before the next one is built.
+                    package?.Dispose();
                     package = await GenerateExcel(report.EmailReport, paramsVm, tenantId);
-                    // Only the most recent package is held in 'package', so the earlier per-user
-                    // workbooks are not disposed here.
                     await SendMail(package, report.Name, _mapper.Map<EmailAddress>(user));
                 }
             }

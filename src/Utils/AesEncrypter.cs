@@ -18,13 +18,15 @@ public class AesEncrypter
         using (var aes = Aes.Create())
         {
             aes.Key = _key;
-            aes.Mode = CipherMode.ECB;
+            aes.Mode = CipherMode.CBC;
             aes.Padding = PaddingMode.PKCS7;
+            // A fresh random IV for every message goes in front of the ciphertext.
             using var encryptor = aes.CreateEncryptor();
-            encrypted = encryptor.TransformFinalBlock(plainBytes, 0, plainBytes.Length);
+            encrypted = aes.IV.Concat(encryptor.TransformFinalBlock(plainBytes, 0, plainBytes.Length)).ToArray();
         }
 
-        return Encoding.Default.GetString(encrypted);
+        // Base64 keeps every ciphertext byte; Decrypt takes the bytes it decodes to.
+        return Convert.ToBase64String(encrypted);
     }
 
     public string Decrypt(byte[] cipherBytes)
@@ -33,10 +35,11 @@ public class AesEncrypter
         using (var aes = Aes.Create())
         {
             aes.Key = _key;
-            aes.Mode = CipherMode.ECB;
+            aes.Mode = CipherMode.CBC;
             aes.Padding = PaddingMode.PKCS7;
+            aes.IV = cipherBytes[..16];
             using var encryptor = aes.CreateDecryptor();
-            encrypted = encryptor.TransformFinalBlock(cipherBytes, 0, cipherBytes.Length);
+            encrypted = encryptor.TransformFinalBlock(cipherBytes, 16, cipherBytes.Length - 16);
         }
 
         return Encoding.Default.GetString(encrypted);

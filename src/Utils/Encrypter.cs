@@ -15,23 +15,24 @@ public class Encrypter<T>: IEncrypter<T>
     public Encrypter(IWebHostEnvironment webHostEnvironment)
     {
         _webHostEnvironment = webHostEnvironment;
-        // The key pair is embedded in this assembly, which is also loaded under a test host.
-        var assembly = typeof(Encrypter<T>).Assembly;
-        var resourceName = assembly.GetManifestResourceNames()
+        // The key pair is read from the Keys folder of the content root, so it does not ship
+        // inside the binary.
+        var keysFolder = Path.Combine(_webHostEnvironment.ContentRootPath, "Keys");
+        var resourceName = Directory.GetFiles(keysFolder)
             .Single(str => str.EndsWith(".priv.key"));
 
 
-        using (System.IO.Stream stream = assembly.GetManifestResourceStream(resourceName))
+        using (System.IO.Stream stream = File.OpenRead(resourceName))
         using (StreamReader reader = new StreamReader(stream))
         {
             _PrivKey = JsonConvert.DeserializeObject<RSAParameters>(reader.ReadToEnd());
         }
 
-        resourceName = assembly.GetManifestResourceNames()
+        resourceName = Directory.GetFiles(keysFolder)
             .Single(str => str.EndsWith(".pub.key"));
 
 
-        using (System.IO.Stream stream = assembly.GetManifestResourceStream(resourceName))
+        using (System.IO.Stream stream = File.OpenRead(resourceName))
         using (StreamReader reader = new StreamReader(stream))
         {
             _PubKey = JsonConvert.DeserializeObject<RSAParameters>(reader.ReadToEnd());
@@ -40,7 +41,7 @@ public class Encrypter<T>: IEncrypter<T>
 
 	public T Decrypt(string cypherText)
 	{
-		RSACryptoServiceProvider csp = new RSACryptoServiceProvider();
+		using RSACryptoServiceProvider csp = new RSACryptoServiceProvider();
 		csp.ImportParameters(_PrivKey);
 
 		byte[] bytesCypherText = Convert.FromBase64String(cypherText);
@@ -53,7 +54,7 @@ public class Encrypter<T>: IEncrypter<T>
 
 	public string PubEncrypt(T model)
 	{
-		RSACryptoServiceProvider csp = new RSACryptoServiceProvider();
+		using RSACryptoServiceProvider csp = new RSACryptoServiceProvider();
 		csp.ImportParameters(_PubKey);
 
 		var modelJson = System.Text.Json.JsonSerializer.Serialize(model);

@@ -20,6 +20,9 @@ public class IPFilter
     public async Task Invoke(HttpContext context)
     {
         var ipAddress = context.Connection.RemoteIpAddress;
+        // A dual-stack listener reports an IPv4 client as an IPv4-mapped IPv6 address.
+        if (ipAddress is { IsIPv4MappedToIPv6: true })
+            ipAddress = ipAddress.MapToIPv4();
         var whitelist = _applicationOptions.Whitelist;
 
         if (whitelist != null && whitelist.Count > 0)
