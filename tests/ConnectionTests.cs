@@ -100,6 +100,12 @@ public class ConnectionTests : IClassFixture<BridatecFactory>
         Assert.Equal("Unsupported Query", (await Assert.ThrowsAsync<Exception>(() => queries.RunQuery(saved.Result.Id.Value, "delete from orders"))).Message);
         Assert.Equal("Invalid Parameter Value", (await Assert.ThrowsAsync<Exception>(() => queries.RunQuery(saved.Result.Id.Value, "select * from customers where country = @country",
             new List<ReportParameterViewModel> { new() { ProgrammaticName = "country", Value = "x'; drop table orders; --" } }))).Message);
+        // Text values are bound as typed, also where the query names them as {@name}.
+        Assert.Single(await queries.RunQuery(saved.Result.Id.Value, "select * from customers where company_name = '{@name}'",
+            new List<ReportParameterViewModel> { new() { ProgrammaticName = "name", Value = "Bon app'" } }));
+        var note = Assert.Single(await queries.RunQuery(saved.Result.Id.Value, "select @note as note",
+            new List<ReportParameterViewModel> { new() { ProgrammaticName = "note", Value = "Weekend & more" } }));
+        Assert.Equal("Weekend & more", ((IDictionary<string, object>)note)["note"]);
         using var context = new Npgsql.NpgsqlConnection(SampleDatabase().ConnectionModel.ConnectionString);
         context.Open();
         Assert.Equal(40L, new Npgsql.NpgsqlCommand("select count(*) from orders", context).ExecuteScalar());

@@ -97,6 +97,21 @@ public class DashboardTests : IClassFixture<BridatecFactory>
     }
 
     [Fact]
+    public async Task AClientSideSectionAppliesEachConditionOfTheGridsQueryUnderItsLimit()
+    {
+        using var scope = _factory.SignedInScope();
+        var section = await Section(scope.ServiceProvider, ReportComponentType.GridClientside.Id, "select customer_id, country, city from customers");
+        section.AllowLimit = true;
+        section.Limit = 5;
+        var dynamicQuery = new DynamicQuery { Filters = { new() { Field = "country", Operator = "equal", Value = "Germany" }, new() { Field = "city", Operator = "equal", Value = "Berlin" } } };
+
+        var result = await scope.ServiceProvider.GetRequiredService<IDashboardService>().GenerateReportDapper(section, new List<ReportParameterViewModel>(), dynamicQuery);
+
+        Assert.Equal(ServiceResultStatusEnum.Success, result.Status);
+        Assert.Equal("ALFKI", ((IDictionary<string, object>)Assert.Single(result.Result.Items))["customer_id"]);
+    }
+
+    [Fact]
     public async Task TheWorkbookHasTheRowsAndTotalsAndASheetWhenThereAreNone()
     {
         using var scope = _factory.SignedInScope();

@@ -56,7 +56,7 @@ public class ApplicationDbContextInitializer : IApplicationDbContextInitializer
             }
         }
 
-        if (_context.CodeType.Any(x => x.Id == Enums.Enums.ConnectionSource.CodeListType.CodelistTypeId) == false)
+        if (_context.Code.Any(x => x.CodeTypeId == Enums.Enums.Country.CodeListType.CodelistTypeId) == false)
         {
             var code = new Code
             {

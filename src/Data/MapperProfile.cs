@@ -109,7 +109,7 @@ public class MapperProfile : Profile
         CreateMap<DashboardSectionViewModel, DashboardSection>();
 
         CreateMap<ReportParameter, ReportParameterViewModel>()
-             .ForMember(x => x.ParameterTypeCodeDisplayName, opt => opt.MapFrom(p => p.ParameterTypeCode.DisplayName_TR))
+             .ForMember(x => x.ParameterTypeCodeDisplayName, opt => opt.MapFrom(p => System.Globalization.CultureInfo.CurrentCulture.Name == Constants.Culture_TR ? p.ParameterTypeCode.DisplayName_TR : p.ParameterTypeCode.DisplayName_EN))
              .AfterMap((src, dest) =>
              {
                  // Param holds JSON whose shape depends on the parameter type, so only the

@@ -31,6 +31,8 @@ public class DynamicQueryField
 public class DynamicQueryCondition
 {
     public string Field { get; set; }
+    /// <summary>"and" or "or": how the condition joins the ones before it.</summary>
+    public string Predicate { get; set; } = "and";
     public string Operator { get; set; }
     public object Value { get; set; }
 }

@@ -150,7 +150,8 @@ public class QueryBuilder
                     }
 
                     var sanitizer = new Ganss.Xss.HtmlSanitizer();
-                    parameters[i].Value = sanitizer.Sanitize(parameters[i].Value);
+                    // The sanitizer's entities are decoded again, so the value is bound as typed.
+                    parameters[i].Value = System.Net.WebUtility.HtmlDecode(sanitizer.Sanitize(parameters[i].Value));
                 }
 
 
@@ -182,7 +183,8 @@ public class QueryBuilder
                     _query.Params.Add(parameters[i].ProgrammaticName, parameters[i].Value.HasValue() ? parameters[i].Value : null);
                 }
 
-                _query.Sql = _query.Sql.Replace("{@" + parameters[i].ProgrammaticName + "}", parameters[i].Value);
+                // {@name}, quoted or not, becomes a reference to the bound parameter of that name.
+                _query.Sql = _query.Sql.Replace("'{@" + parameters[i].ProgrammaticName + "}'", "@" + parameters[i].ProgrammaticName).Replace("{@" + parameters[i].ProgrammaticName + "}", "@" + parameters[i].ProgrammaticName);
 
             }
         }
@@ -204,12 +206,13 @@ public class QueryBuilder
     {
         var injectionError = false;
 
-        string[] sqlCheckList = "--,;--,;,#,/*,*/,@@,@,char,nchar,varchar,nvarchar,alter,begin,cast,create,cursor,declare,delete,drop,end,exec,execute,fetch,insert,kill,select,sys,sysobjects,syscolumns,table,update".Split(',');
+        string[] sqlCheckList = "--,;--,;,#,/*,*/,@@,char,nchar,varchar,nvarchar,alter,begin,cast,create,cursor,declare,delete,drop,end,exec,execute,fetch,insert,kill,select,sys,sysobjects,syscolumns,table,update".Split(',');
         string checkString = input.Replace("'", "''");
         for (int i = 0; i <= sqlCheckList.Length - 1; i++)
         {
 
-            if ((checkString.Contains(sqlCheckList[i], StringComparison.OrdinalIgnoreCase)))
+            // Words count only as whole words, so "Weekend" or "Broadcast" pass.
+            if (char.IsLetter(sqlCheckList[i][0]) ? Regex.IsMatch(checkString, $@"\b{sqlCheckList[i]}\b", RegexOptions.IgnoreCase) : checkString.Contains(sqlCheckList[i], StringComparison.OrdinalIgnoreCase))
             {
                 injectionError = true;
                 break;
@@ -418,7 +421,7 @@ public class Query
 
                     string opt = GetOperatorAndValue(filter.Operator, filter.Value);
                     var where = compiler.Wrap(filter.Field) + " " + opt;
-                    if (filter.Operator == "and")
+                    if (filter.Predicate == "and")
                     {
                         query = query.WhereRaw(where);
                     }
@@ -457,7 +460,7 @@ public class Query
                 }
 
                 var compiled = compiler.Compile(query);
-                Sql = compiled.Sql;
+                Sql = compiled.RawSql.ReplaceAll("?", i => compiled.Bindings[i].ToString());
             }
             else
             {

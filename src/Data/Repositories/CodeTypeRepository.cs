@@ -39,9 +39,10 @@ namespace Bridatec.Data.Repositories
 
         public async Task<CodeType> GetCodeTypeByProgrammaticName(string name)
         {
-            // FirstOrDefaultAsync yields null when no code type has this name, and the next line
-            // then throws a NullReferenceException.
+            // FirstOrDefaultAsync yields null when no code type has this name, and null is returned.
             var codelist = await _context.CodeType.AsQueryable().FirstOrDefaultAsync(x => x.ProgrammaticName == name);
+            if (codelist is null)
+                return null;
 
 
             // The code list is loaded separately so it holds only active codes, ordered by

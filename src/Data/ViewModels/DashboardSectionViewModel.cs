@@ -132,9 +132,7 @@ namespace Bridatec.Data.ViewModels
             // Export sizes are only checked for server-side grids with export on; a value of zero
             // counts as missing.
             RuleFor(Q => Q.ExportChunkSize).NotEmpty().When(x => x.AllowExport && x.ReportComponentTypeCodeId == Enums.Enums.ReportComponentType.GridServerside.Id).WithMessage(string.Format(Resources.App.Required, Resources.App.ExportChunkSize));
-            // This rule reports its error with the ExportChunkSize label, so the message names the
-            // chunk size even though the overhead size failed.
-            RuleFor(Q => Q.ExportOverheadSize).NotEmpty().When(x => x.AllowExport && x.ReportComponentTypeCodeId == Enums.Enums.ReportComponentType.GridServerside.Id).WithMessage(string.Format(Resources.App.Required, Resources.App.ExportChunkSize));
+            RuleFor(Q => Q.ExportOverheadSize).NotEmpty().When(x => x.AllowExport && x.ReportComponentTypeCodeId == Enums.Enums.ReportComponentType.GridServerside.Id).WithMessage(string.Format(Resources.App.Required, Resources.App.ExportOverheadSize));
         }
     }
 }
