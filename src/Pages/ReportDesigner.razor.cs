@@ -617,10 +617,11 @@ public class ReportDesigner : ComponentBase
 
     private async Task UploadReport(ReportViewModel vm)
     {
-        // An imported report replaces the current model, and its saved tables are applied to the
-        // tree.
+        // An imported report replaces the current model, its saved tables are applied to the
+        // tree, and its AI connection's models are listed.
         _selectedReport = vm;
         await DataConnectionChanged();
+        await AIConnectionChanged(false);
     }
 
     /// <summary>

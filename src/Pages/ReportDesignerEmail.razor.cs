@@ -979,9 +979,11 @@ namespace Bridatec.Pages
             }
             else
             {
-                // Guid.Parse throws on an id in the route that is not a valid GUID. A failed
-                // service result only shows a toast and leaves the empty model in place.
-                ServiceResult<ReportViewModel> result = await ReportService.GetReport(Guid.Parse(ReportId), false);
+                // An id in the route that is not a valid GUID, like a failed service result, only
+                // shows a toast and leaves the empty model in place.
+                ServiceResult<ReportViewModel> result = Guid.TryParse(ReportId, out var reportId)
+                    ? await ReportService.GetReport(reportId, false)
+                    : new ServiceResultBuilder<ReportViewModel>().BuildError("Report not found.");
                 if (result.Status == ServiceResultStatusEnum.Success)
                 {
                     _selectedReport = result.Result;
@@ -1123,17 +1125,24 @@ namespace Bridatec.Pages
                 return;
             }
 
-            // The page is blocked for the query's duration. The matching unblock is reached only
-            // if RunQuery and Load return normally.
+            // The page is blocked for the query's duration; a failed query shows its error and is
+            // unblocked too.
             await JSRuntime.InvokeVoidAsync("BlockUI.block");
 
             _isLoading = true;
             // All report parameters go to the query, external ones included. Their current Value,
             // which may come from the test user, is what the preview binds.
-            var result = await QueryService.RunQuery(_selectedReport.EmailReport.DataConnectionId, _selectedReport.EmailReport.Query, _selectedReport.ReportParameters);
-            // The preview table always uses a fixed month/day/year date format, whatever
-            // ResultDateFormat or Culture is set on the report.
-            _table.Load(result, "MM/dd/yyyy");
+            try
+            {
+                var result = await QueryService.RunQuery(_selectedReport.EmailReport.DataConnectionId, _selectedReport.EmailReport.Query, _selectedReport.ReportParameters);
+                // The preview table always uses a fixed month/day/year date format, whatever
+                // ResultDateFormat or Culture is set on the report.
+                _table.Load(result, "MM/dd/yyyy");
+            }
+            catch (Exception ex)
+            {
+                ToastService.ShowError(ex.Message);
+            }
             _isLoading = false;
             await JSRuntime.InvokeVoidAsync("BlockUI.unblock");
             StateHasChanged();

@@ -70,7 +70,7 @@ public class CultureSelector : ComponentBase
         Uri uri = new Uri(NavigationManager.Uri);
         // This is the path plus query of the current page, e.g. "/reports?id=5"; being relative
         // keeps it acceptable to LocalRedirect.
-        var currentPageUri = uri.GetComponents(UriComponents.PathAndQuery, UriFormat.Unescaped);
+        var currentPageUri = uri.GetComponents(UriComponents.PathAndQuery, UriFormat.UriEscaped);
 
         string query = string.Empty;
 

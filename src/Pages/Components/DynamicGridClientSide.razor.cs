@@ -243,9 +243,8 @@ public class DynamicGridClientSide : ComponentBase, IClientSideGrid
                         });
                     }
                 }
-                // Toolbar is built only when data is non-empty; an empty first load leaves
-                // ToolbarItems null and, since _firstRender is still cleared, later plain loads
-                // never build it.
+                // Toolbar is built only when data is non-empty; after an empty first load the
+                // next plain load builds it.
                 ToolbarItems = new List<object>();
                 if (AllowColumnChooser)
                 {
@@ -261,7 +260,7 @@ public class DynamicGridClientSide : ComponentBase, IClientSideGrid
                     ToolbarItems.Add(new ItemModel { TooltipText = "Show chart", PrefixIcon = "e-chart", Id = "show-chart" });
                 }
             }
-            _firstRender = false;
+            _firstRender = Data.Count == 0;
         }
 
         // Refreshing and going back to page 1 keeps the view from sitting on a page that no longer
@@ -280,7 +279,7 @@ public class DynamicGridClientSide : ComponentBase, IClientSideGrid
         {
             // The old filter for the column is removed first, so at most one "filtering" entry
             // exists per column and a cleared filter leaves none.
-            DynamicQuery.InlineFilters.RemoveAll(x => x.Type == "filtering" && x.ColumnName == args.CurrentFilterObject.Field);
+            DynamicQuery.InlineFilters.RemoveAll(x => x.Type == "filtering" && x.ColumnName == args.CurrentFilterObject?.Field);
             if (args.CurrentFilterObject != null && args.CurrentFilterObject.ActualValue != null)
             {
                 DynamicQuery.InlineFilters.Add(new DynamicQueryFilter()
@@ -348,7 +347,7 @@ public class DynamicGridClientSide : ComponentBase, IClientSideGrid
                 fields.Add(new DynamicQueryField()
                 {
                     Name = firstGroup.Field,
-                    DataType = firstGroup.Field.GetType()
+                    DataType = firstGroup.Key.GetType()
                 });
                 var Aggregates = firstGroup.Aggregates as Dictionary<string, object>;
                 foreach (var agg in Aggregates)

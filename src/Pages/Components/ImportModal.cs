@@ -257,6 +257,13 @@ public class ImportModal : ComponentBase
                     }
                 }
 
+                // An AI report takes both connections chosen in this dialog.
+                if (report.AIReport is not null)
+                {
+                    report.AIReport.DataConnectionId = ViewModel.DataConnectionId;
+                    report.AIReport.AIConnectionId = ViewModel.AIConnectionId;
+                }
+
                 if (report.EmailReport is not null)
                 {
                     // Here the nullable id is forced to a Guid. If no data connection was chosen,

@@ -99,13 +99,12 @@ public class Pagination : ComponentBase
             firstVisible = 1;
             lastVisible = visibleCount;
         }
-        // Near the end the window start is pulled back from PageCount.
+        // Near the end the window is pinned to PageCount: with 10 pages and 5 visible, 6 to 10.
         if (lastVisible >= PageCount)
         {
-            firstVisible = PageCount - visibleCount;
+            firstVisible = PageCount - visibleCount + 1;
         }
-        // Keeps the start at 1 when visibleCount equals PageCount, where PageCount - visibleCount
-        // would be 0.
+        // Keeps the start at 1 whatever the steps above gave.
         if (firstVisible <= 1)
         {
             firstVisible = 1;
@@ -238,6 +237,8 @@ public class Pagination : ComponentBase
             {
                 NextText = L["Next"];
             }
+            // The texts are rendered once they are set.
+            StateHasChanged();
         }
     }
 
@@ -246,7 +247,8 @@ public class Pagination : ComponentBase
     /// </summary>
     async Task PagerButtonClicked(long page)
     {
-        OnPageChanged?.Invoke(page);
+        if (OnPageChanged != null)
+            await OnPageChanged(page);
         await JSRuntime.InvokeVoidAsync("gotoAnchor", Anchor);
     }
 }

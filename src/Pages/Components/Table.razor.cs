@@ -97,8 +97,8 @@ public class Table : ComponentBase
             {
                 var value = row[key];
                 builder.OpenElement(22, "td");
-                if (value != null && value.GetType() == typeof(DateTime) && !string.IsNullOrWhiteSpace(_resultDateFormat))
-                    builder.AddContent(23, Convert.ToDateTime(value).ToString(_resultDateFormat));
+                if (value != null && value.GetType() == typeof(DateTime) && !string.IsNullOrWhiteSpace(_resultDateFormat ?? ResultDateFormat))
+                    builder.AddContent(23, Convert.ToDateTime(value).ToString(_resultDateFormat ?? ResultDateFormat));
                 else if (value != null && value.GetType() == typeof(decimal))
                     builder.AddContent(24, Convert.ToDecimal(value).ToCurrencyString(CultureHandler.GetCulture("")));
                 else
@@ -116,7 +116,8 @@ public class Table : ComponentBase
     #region Load
     public void Load(List<ExpandoObject> data, string resultDateFormat = "MM/dd/yyyy")
     {
-        Data?.Clear();
+        // The old list is let go, not emptied: it may be the caller's, or the one passed again.
+        Data = null;
         Data = data;
         _resultDateFormat = resultDateFormat;
         StateHasChanged();

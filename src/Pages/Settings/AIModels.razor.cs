@@ -420,7 +420,7 @@ namespace Bridatec.Pages.Settings
             List = await AIReportService.GetModelList<AIModelViewModel>();
         }
 
-        public async void OpenPopup(Guid? id)
+        public async Task OpenPopup(Guid? id)
         {
             // Editing loads a fresh copy from the service rather than reusing the list row.
             // Changes in the form therefore do not alter the table until Save succeeds.

@@ -60,7 +60,7 @@ namespace Bridatec.Pages.Settings
             UserParameters = await ReportParameterService.GetUserParameterList();
         }
 
-        public async void OpenPopup(Guid? userId)
+        public async Task OpenPopup(Guid? userId)
         {
             // A null id means a new account, so a blank view model is used and no service call is
             // made.
@@ -232,6 +232,13 @@ namespace Bridatec.Pages.Settings
                 ToastService.ShowError(result.Message);
                 // A failed insert is cancelled so the unsaved row does not stay in the grid.
                 UserParameterGrid.CancelEditRow(vm);
+            }
+            else
+            {
+                // The stored row joins UserParameters with its id, so it can be deleted later.
+                vm.Id = result.Result.Id;
+                UserParameters.Add(vm);
+                await UserParameterGrid.Reload();
             }
         }
 

@@ -189,6 +189,14 @@ public class AskAITestView : ComponentBase
         builder.CloseComponent();
         builder.CloseElement();
         builder.CloseElement();
+
+        // The waiting modal and the result grid that Send uses.
+        builder.OpenComponent<NonClosableModal>(45);
+        builder.AddComponentReferenceCapture(46, value => Modal = (NonClosableModal)value);
+        builder.CloseComponent();
+        builder.OpenComponent<DynamicGridClientSide>(47);
+        builder.AddComponentReferenceCapture(48, value => GridClientside = (DynamicGridClientSide)value);
+        builder.CloseComponent();
         builder.CloseElement();
     }
     #endregion Render
@@ -221,7 +229,8 @@ public class AskAITestView : ComponentBase
         this.SelectedReport = this.Reports.FirstOrDefault(x => x.Id == this.SelectedAIReportId.Value);
         CurrentMessage = new();
         CurrentMessage.IsUser = true;
-        await OnReportFilled.InvokeAsync((this.SelectedReport.Name, this.SelectedReport.Id.Value));
+        if (this.SelectedReport != null)
+            await OnReportFilled.InvokeAsync((this.SelectedReport.Name, this.SelectedReport.Id.Value));
         StateHasChanged();
         await JSRuntime.InvokeVoidAsync("BlockUI.unblock");
     }

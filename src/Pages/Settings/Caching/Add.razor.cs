@@ -172,8 +172,8 @@ namespace Bridatec.Pages.Settings.Caching
 				return;
 			}
 
-			// The UI is blocked during the query; if RunQuery throws, the unblock below is
-			// skipped.
+			// The UI is blocked during the query; a failed query shows its error and is unblocked
+			// too.
 			await JSRuntime.InvokeVoidAsync("BlockUI.block");
 			_isLoading = true;
 
@@ -183,15 +183,22 @@ namespace Bridatec.Pages.Settings.Caching
 				IsHaveLimit = true,
 				LimitSize = 10
 			};
-			var response = await QueryService.RunQuery(_selectedCache.ConnectionId.Value, _selectedCache.Query, limit);
-
-			// Both toolbar buttons capture the column layout; only "Run query" also fills the
-			// preview table.
-			if (loadTable)
+			try
 			{
-				_table.Load(response, "MM/dd/yyyy");
+				var response = await QueryService.RunQuery(_selectedCache.ConnectionId.Value, _selectedCache.Query, limit);
+
+				// Both toolbar buttons capture the column layout; only "Run query" also fills the
+				// preview table.
+				if (loadTable)
+				{
+					_table.Load(response, "MM/dd/yyyy");
+				}
+				FillDataset(response);
 			}
-			FillDataset(response);
+			catch (Exception ex)
+			{
+				ToastService.ShowError(ex.Message);
+			}
 
 			_isLoading = false;
 			await JSRuntime.InvokeVoidAsync("BlockUI.unblock");
