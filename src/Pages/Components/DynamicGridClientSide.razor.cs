@@ -347,7 +347,7 @@ public class DynamicGridClientSide : ComponentBase, IClientSideGrid
                 fields.Add(new DynamicQueryField()
                 {
                     Name = firstGroup.Field,
-                    DataType = firstGroup.Key.GetType()
+                    DataType = firstGroup.Key?.GetType() ?? typeof(object)
                 });
                 var Aggregates = firstGroup.Aggregates as Dictionary<string, object>;
                 foreach (var agg in Aggregates)
