@@ -51,24 +51,18 @@ public class ComponentTests : IClassFixture<BridatecFactory>
         using var scope = _factory.SignedInScope();
         var connection = scope.ServiceProvider.GetRequiredService<IConnectionService>().Save(ConnectionTests.SampleDatabase()).GetAwaiter().GetResult().Result.Id.ToString();
 
-        using (var context = Rendering.Context(scope, true))
+        void RunsTheFailingQuery<TPage>(string runButton) where TPage : Microsoft.AspNetCore.Components.IComponent
         {
+            using var context = Rendering.Context(scope, true);
             context.JSInterop.Setup<string>("blazorMonaco.editor.getValue", _ => true).SetResult("select * from missing_table");
-            var cache = context.Render<Bridatec.Pages.Settings.Caching.Add>();
-            cache.WaitForAssertion(() => Assert.Contains(cache.FindAll("option"), x => x.GetAttribute("value") == connection));
-            cache.Find("select.form-select").Change(connection);
-            cache.Find("button[title='Run query (From original connection)']").Click();
-            cache.WaitForAssertion(() => context.JSInterop.VerifyInvoke("BlockUI.unblock"));
+            var page = context.Render<TPage>();
+            page.WaitForAssertion(() => Assert.Contains(page.FindAll("option"), x => x.GetAttribute("value") == connection));
+            page.FindAll("select").First(x => x.QuerySelector($"option[value='{connection}']") != null).Change(connection);
+            page.Find($"button[title='{runButton}']").Click();
+            page.WaitForAssertion(() => context.JSInterop.VerifyInvoke("BlockUI.unblock"));
         }
 
-        using (var context = Rendering.Context(scope, true))
-        {
-            context.JSInterop.Setup<string>("blazorMonaco.editor.getValue", _ => true).SetResult("select * from missing_table");
-            var email = context.Render<Bridatec.Pages.ReportDesignerEmail>();
-            email.WaitForAssertion(() => Assert.Contains(email.FindAll("option"), x => x.GetAttribute("value") == connection));
-            email.FindAll("select").First(x => x.QuerySelector($"option[value='{connection}']") != null).Change(connection);
-            email.Find("button[title='Run query']").Click();
-            email.WaitForAssertion(() => context.JSInterop.VerifyInvoke("BlockUI.unblock"));
-        }
+        RunsTheFailingQuery<Bridatec.Pages.Settings.Caching.Add>("Run query (From original connection)");
+        RunsTheFailingQuery<Bridatec.Pages.ReportDesignerEmail>("Run query");
     }
 }
