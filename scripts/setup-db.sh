@@ -18,6 +18,8 @@ for i in $(seq 1 30); do psql_admin "select 1" >/dev/null 2>&1 && break; sleep 1
 if [ "$(psql_admin "select 1 from pg_roles where rolname='bridatec'")" != "1" ]; then
   psql_admin "create role bridatec login createdb password 'bridatec'"
 fi
+# The tests drop their databases WITH (FORCE), which must also end an autovacuum worker there.
+psql_admin "grant pg_signal_backend to bridatec" >/dev/null
 if [ "$(psql_admin "select 1 from pg_database where datname='bridatec'")" != "1" ]; then
   psql_admin "create database bridatec owner bridatec"
 fi
