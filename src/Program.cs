@@ -130,7 +130,7 @@ using (var scope = app.Services.CreateScope())
 Directory.CreateDirectory(Path.Combine(app.Environment.WebRootPath, "upload"));
 var shareFolder = Directory.CreateDirectory(Path.Combine(AppContext.BaseDirectory, "wwwroot", "share")).FullName;
 
-var supportedCultures = new[] { new CultureInfo("en-US"), new CultureInfo("tr-TR") };
+var supportedCultures = new[] { new CultureInfo("en-US"), new CultureInfo(Constants.Culture_TR) };
 app.UseStaticFiles();
 app.UseStaticFiles(new StaticFileOptions { FileProvider = new PhysicalFileProvider(shareFolder), RequestPath = "/share" });
 app.UseRequestLocalization(new RequestLocalizationOptions

@@ -141,9 +141,7 @@ namespace Bridatec.Api
 
         private double GetDateDiffMinutes(DateTimeOffset d1, DateTimeOffset d2)
         {
-            var delta = (d1 - d2);
-
-            return delta.TotalMinutes;
+            return (d1 - d2).TotalMinutes;
         }
 
         [HttpGet("loginoutside/{id}")]

@@ -3,7 +3,6 @@ using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Options;
-using Bridatec.Api;
 using Bridatec.Common.ServiceResult;
 using Bridatec.Data.Models;
 using Bridatec.Data.Pocos;
@@ -264,10 +263,10 @@ namespace Bridatec.Api
                 {
                     // Create a table and insert values
                     command.CommandText = "CREATE OR REPLACE TABLE integers(foo INTEGER, bar INTEGER);";
-                    int res = command.ExecuteNonQuery();
+                    command.ExecuteNonQuery();
 
                     command.CommandText = "INSERT INTO integers VALUES (3, 4), (5, 6), (7, 8);";
-                    res = command.ExecuteNonQuery();
+                    command.ExecuteNonQuery();
 
                     command.CommandText = "Select count(*) from integers";
                     var count = command.ExecuteScalar();
@@ -290,8 +289,7 @@ namespace Bridatec.Api
             for (int i = 0; i < queryResult.FieldCount; i++)
             {
                 // Print the column name
-                var columnName = queryResult.GetName(i);
-                list.Add(columnName.ToString());
+                list.Add(queryResult.GetName(i));
             }
 
             while (queryResult.Read())
@@ -299,8 +297,7 @@ namespace Bridatec.Api
                 // Loop through the rows, printing each value
                 for (int i = 0; i < queryResult.FieldCount; i++)
                 {
-                    var row = queryResult.GetInt32(i);
-                    list.Add(row.ToString());
+                    list.Add(queryResult.GetInt32(i).ToString());
                 }
             }
             return list;

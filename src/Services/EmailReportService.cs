@@ -148,8 +148,7 @@ public class EmailReportService : IEmailReportService
 
     private async Task<Page<ExpandoObject>> GetResultsDapper(string connectionString, Guid databaseId, string connectionName, Query query)
     {
-        var results = await _reportDataAccess.GetResults(connectionString, databaseId, connectionName, query);
-        return results;
+        return await _reportDataAccess.GetResults(connectionString, databaseId, connectionName, query);
     }
 
     /// <summary>

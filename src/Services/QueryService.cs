@@ -153,8 +153,7 @@ public class QueryService : IQueryService
 
     public async Task<Page<ExpandoObject>> GetResults(string connectionString, Guid databaseId, string connectionName, Query query)
     {
-        var results = await _reportDataAccess.GetResults(connectionString, databaseId, connectionName, query);
-        return results;
+        return await _reportDataAccess.GetResults(connectionString, databaseId, connectionName, query);
     }
     /// <summary>
     /// Keeps data access on the same identity, so connection lookups and logging use the same

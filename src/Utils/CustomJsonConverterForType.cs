@@ -8,14 +8,11 @@ public class CustomJsonConverterForType : JsonConverter<Type>
     public override Type Read(ref Utf8JsonReader reader, Type typeToConvert,
         JsonSerializerOptions options)
     {
-        var typeInfo = reader.GetString();
-        var type = Type.GetType(typeInfo);
-        return type;
+        return Type.GetType(reader.GetString());
     }
 
     public override void Write(Utf8JsonWriter writer, Type value, JsonSerializerOptions options)
     {
-        var typeInfo = value.AssemblyQualifiedName;
-        writer.WriteStringValue(typeInfo);
+        writer.WriteStringValue(value.AssemblyQualifiedName);
     }
 }

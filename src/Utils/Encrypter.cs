@@ -9,8 +9,8 @@ namespace Bridatec.Utils;
 
 public class Encrypter<T>: IEncrypter<T>
 {
-    private readonly RSAParameters _PrivKey;
-    private readonly RSAParameters _PubKey;
+    private readonly RSAParameters _privKey;
+    private readonly RSAParameters _pubKey;
     private readonly IWebHostEnvironment _webHostEnvironment;
     public Encrypter(IWebHostEnvironment webHostEnvironment)
     {
@@ -18,31 +18,31 @@ public class Encrypter<T>: IEncrypter<T>
         // The key pair is read from the Keys folder of the content root, so it does not ship
         // inside the binary.
         var keysFolder = Path.Combine(_webHostEnvironment.ContentRootPath, "Keys");
-        var resourceName = Directory.GetFiles(keysFolder)
+        var keyFile = Directory.GetFiles(keysFolder)
             .Single(str => str.EndsWith(".priv.key"));
 
 
-        using (System.IO.Stream stream = File.OpenRead(resourceName))
+        using (System.IO.Stream stream = File.OpenRead(keyFile))
         using (StreamReader reader = new StreamReader(stream))
         {
-            _PrivKey = JsonConvert.DeserializeObject<RSAParameters>(reader.ReadToEnd());
+            _privKey = JsonConvert.DeserializeObject<RSAParameters>(reader.ReadToEnd());
         }
 
-        resourceName = Directory.GetFiles(keysFolder)
+        keyFile = Directory.GetFiles(keysFolder)
             .Single(str => str.EndsWith(".pub.key"));
 
 
-        using (System.IO.Stream stream = File.OpenRead(resourceName))
+        using (System.IO.Stream stream = File.OpenRead(keyFile))
         using (StreamReader reader = new StreamReader(stream))
         {
-            _PubKey = JsonConvert.DeserializeObject<RSAParameters>(reader.ReadToEnd());
+            _pubKey = JsonConvert.DeserializeObject<RSAParameters>(reader.ReadToEnd());
         }
     }
 
 	public T Decrypt(string cypherText)
 	{
 		using RSACryptoServiceProvider csp = new RSACryptoServiceProvider();
-		csp.ImportParameters(_PrivKey);
+		csp.ImportParameters(_privKey);
 
 		byte[] bytesCypherText = Convert.FromBase64String(cypherText);
 		
@@ -55,13 +55,12 @@ public class Encrypter<T>: IEncrypter<T>
 	public string PubEncrypt(T model)
 	{
 		using RSACryptoServiceProvider csp = new RSACryptoServiceProvider();
-		csp.ImportParameters(_PubKey);
+		csp.ImportParameters(_pubKey);
 
 		var modelJson = System.Text.Json.JsonSerializer.Serialize(model);
 		var bytesPlainTextData = System.Text.Encoding.UTF8.GetBytes(modelJson);
 		var bytesCypherText = csp.Encrypt(bytesPlainTextData, false);
 
-		var cypherText = Convert.ToBase64String(bytesCypherText);
-		return cypherText;
+		return Convert.ToBase64String(bytesCypherText);
 	}
 }

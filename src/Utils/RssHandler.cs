@@ -7,8 +7,6 @@ public class RssHandler
 {
     public async Task<List<RssArticle>> GetRssFeed()
     {
-       
-        var feed = await "https://blog.example/wp-json/wp/v2/posts?per_page=3".GetAsync().ReceiveJson<List<RssArticle>>();
-        return feed;
+        return await "https://blog.example/wp-json/wp/v2/posts?per_page=3".GetAsync().ReceiveJson<List<RssArticle>>();
     }
 }
