@@ -160,9 +160,9 @@ public class MapperProfile : Profile
                 // serialize the query's type information.
                 if (src.DynamicQuery != null)
                 {
-                    var jsonSeria = new JsonSerializerOptions();
-                    jsonSeria.Converters.Add(new CustomJsonConverterForType());
-                    dest.ReportDesign = JsonSerializer.Serialize(src.DynamicQuery,jsonSeria);
+                    var jsonOptions = new JsonSerializerOptions();
+                    jsonOptions.Converters.Add(new CustomJsonConverterForType());
+                    dest.ReportDesign = JsonSerializer.Serialize(src.DynamicQuery,jsonOptions);
                 }
 
             });

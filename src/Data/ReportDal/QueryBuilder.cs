@@ -483,15 +483,15 @@ public class Query
 
         var prior = "(" + Sql + ") st";
         //first query will get the count, and the second will get data
-        var query = new SqlKata.Query().FromRaw(prior).AsCount();
-        var countQueryResult = compiler.Compile(query);
+        var countQuery = new SqlKata.Query().FromRaw(prior).AsCount();
+        var countQueryResult = compiler.Compile(countQuery);
 
-        var query2 = new SqlKata.Query().FromRaw(prior).ForPage(Paging.CurrentPage, Paging.ItemsPerPage);
+        var pageQuery = new SqlKata.Query().FromRaw(prior).ForPage(Paging.CurrentPage, Paging.ItemsPerPage);
        
 
-        var helpCompiledResult = compiler.Compile(query2);
-        var helpCompiledSql = helpCompiledResult.RawSql.ReplaceAll("?", i => helpCompiledResult.Bindings[i].ToString());
-        return (helpCompiledSql, countQueryResult.Sql);
+        var pageQueryResult = compiler.Compile(pageQuery);
+        var pageSql = pageQueryResult.RawSql.ReplaceAll("?", i => pageQueryResult.Bindings[i].ToString());
+        return (pageSql, countQueryResult.Sql);
     }
 
     public string Get()

@@ -21,12 +21,10 @@ namespace Bridatec.Data.Repositories
         /// </summary>
         public async Task<AIModel> Get(Guid id)
         {
-            var codeList = await _context.AIModel
+            return await _context.AIModel
                 .Include(x => x.AIConnectionSourceCode)
                 .Include(x => x.AIModelSourceSpesificTemplates)
                 .FirstOrDefaultAsync(x => x.Id == id);
-
-            return codeList;
         }
         /// <summary>
         /// A model with a null TenantId is shared and returned for every tenant; otherwise only the
@@ -34,25 +32,21 @@ namespace Bridatec.Data.Repositories
         /// </summary>
         public async Task<AIModel> Get(Guid id, Guid? tenantId)
         {
-            var codeList = await _context.AIModel
+            return await _context.AIModel
                 .Include(x => x.AIConnectionSourceCode)
                 .Include(x => x.AIModelSourceSpesificTemplates)
                 .FirstOrDefaultAsync(x => x.Id == id && (x.TenantId == null || x.TenantId == tenantId));
-
-            return codeList;
         }
 
         public async Task<List<AIModel>> GetList(Guid? sourceId, Guid tenantId)
         {
             // A null sourceId skips the source filter; inactive models are always left out.
-            var datas = await _context.AIModel.Include(x => x.AIConnectionSourceCode)
+            return await _context.AIModel.Include(x => x.AIConnectionSourceCode)
                 .Where(x => x.IsActive && (sourceId == null || x.AIConnectionSourceCodeId == sourceId) && (x.TenantId == null || x.TenantId == tenantId))
                 .OrderBy(x => x.TenantId)
                 .ThenBy(x => x.AIConnectionSourceCode.DisplayName_EN)
                 .ThenBy(x => x.Name)
                 .ToListAsync();
-
-            return datas;
         }
     }
 }

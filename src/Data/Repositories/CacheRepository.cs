@@ -19,19 +19,13 @@ namespace Bridatec.Data.Repositories
         {
             // Only active caches for this tenant are listed, with their connection loaded for
             // display.
-            var datas = await _context.Cache.Include(x => x.Connection).Where(x => x.IsActive && x.TenantId == tenantId).ToListAsync();
-
-
-            return datas;
+            return await _context.Cache.Include(x => x.Connection).Where(x => x.IsActive && x.TenantId == tenantId).ToListAsync();
         }
         public async Task<Cache> Get(Guid id, Guid tenantId)
         {
             // Unlike GetList, an inactive cache is still returned by id, but only within the given
             // tenant.
-            var data = await _context.Cache.Include(x => x.Connection).FirstOrDefaultAsync(x => x.Id == id && x.TenantId == tenantId);
-
-
-            return data;
+            return await _context.Cache.Include(x => x.Connection).FirstOrDefaultAsync(x => x.Id == id && x.TenantId == tenantId);
         }
     }
 }

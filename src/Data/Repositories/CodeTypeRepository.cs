@@ -17,24 +17,18 @@ namespace Bridatec.Data.Repositories
 
         public async Task<CodeType> Get(Guid id)
         {
-            var codeList = await _context.CodeType.AsQueryable().FirstOrDefaultAsync(x => x.Id == id);
-
-            return codeList;
+            return await _context.CodeType.AsQueryable().FirstOrDefaultAsync(x => x.Id == id);
         }
         public async Task<Code> GetCode(Guid id)
         {
-            var codeList = await _context.Code.AsQueryable().FirstOrDefaultAsync(x => x.Id == id);
-
-            return codeList;
+            return await _context.Code.AsQueryable().FirstOrDefaultAsync(x => x.Id == id);
         }
 
         public async Task<List<CodeType>> GetList()
         {
             // Every active code type comes with all its codes, inactive ones included, and the
             // list is sorted by its Turkish display name.
-            var data = await _context.CodeType.Include(x => x.Code).Where(x => x.IsActive).OrderBy(x => x.DisplayName_TR).ToListAsync();
-
-            return data;
+            return await _context.CodeType.Include(x => x.Code).Where(x => x.IsActive).OrderBy(x => x.DisplayName_TR).ToListAsync();
         }
 
         public async Task<CodeType> GetCodeTypeByProgrammaticName(string name)
@@ -55,17 +49,13 @@ namespace Bridatec.Data.Repositories
 
         public async Task<List<Code>> GetCodeListByCodeTypeId(Guid codeTypeId)
         {
-            var list = await _context.Code.AsQueryable().Where(x => x.CodeTypeId == codeTypeId && x.IsActive).OrderBy(x => x.DisplayOrder).ToListAsync();
-
-            return list;
+            return await _context.Code.AsQueryable().Where(x => x.CodeTypeId == codeTypeId && x.IsActive).OrderBy(x => x.DisplayOrder).ToListAsync();
         }
         public async Task<List<Code>> GetCodeListByCodeTypeIdAndValueAsGuid(Guid codeTypeId, Guid valueAsGuid)
         {
             // This matches codes whose ValueAsGuid equals the given value; an empty list means
             // none are active for the pair.
-            var list = await _context.Code.AsQueryable().Where(x => x.CodeTypeId == codeTypeId && x.ValueAsGuid == valueAsGuid && x.IsActive).OrderBy(x => x.DisplayOrder).ToListAsync();
-
-            return list;
+            return await _context.Code.AsQueryable().Where(x => x.CodeTypeId == codeTypeId && x.ValueAsGuid == valueAsGuid && x.IsActive).OrderBy(x => x.DisplayOrder).ToListAsync();
         }
 
 

@@ -19,7 +19,7 @@ namespace Bridatec.Data.Repositories
         {
             // A null connectionSourceTypeCodeId returns every active connection of the tenant,
             // whatever its type.
-            var datas = await _context.Connection
+            return await _context.Connection
                 .Include(x => x.ConnectionSourceTypeCode)
                 .Include(x => x.ConnectionSourceCode)
                 .Where(x =>
@@ -28,21 +28,17 @@ namespace Bridatec.Data.Repositories
                     (!connectionSourceTypeCodeId.HasValue || x.ConnectionSourceTypeCodeId == connectionSourceTypeCodeId.Value)
                 )
                 .ToListAsync();
-
-            return datas;
         }
 
         public async Task<Connection> Get(Guid id, Guid tenantId)
         {
             // IsActive is not checked here, so an inactive connection of the same tenant is still
             // returned.
-            var data = await _context.Connection
+            return await _context.Connection
                 .Include(x => x.ConnectionSourceTypeCode)
                 .Include(x => x.ConnectionSourceCode)
                 .AsQueryable()
                 .FirstOrDefaultAsync(x => x.Id == id && x.TenantId == tenantId);
-
-            return data;
         }
 
     }

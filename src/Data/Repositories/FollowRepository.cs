@@ -19,16 +19,14 @@ namespace Bridatec.Data.Repositories
         /// </summary>
         public async Task<Follow> Get(Guid? reportId, Guid userId)
         {
-            var code = await _context.Follow.AsQueryable().FirstOrDefaultAsync(x => x.IsActive && x.UserId == userId && x.ReportId == reportId);
-            return code;
+            return await _context.Follow.AsQueryable().FirstOrDefaultAsync(x => x.IsActive && x.UserId == userId && x.ReportId == reportId);
         }
 
         public async Task<bool> CheckIsUserFollow(Guid reportId, Guid userId)
         {
             // This ignores IsActive, so a follow row that is inactive still counts and returns
             // true.
-            var code = await _context.Follow.AsQueryable().AnyAsync(x => x.UserId == userId && x.ReportId == reportId);
-            return code;
+            return await _context.Follow.AsQueryable().AnyAsync(x => x.UserId == userId && x.ReportId == reportId);
         }
     }
 }

@@ -17,44 +17,30 @@ namespace Bridatec.Data.Repositories
         public async Task<List<ReportParameter>> GetList(Guid? typeId)
         {
             // A null typeId returns every active report parameter, with its type code loaded.
-            var codeList = await _context.ReportParameter
+            return await _context.ReportParameter
                 .Include(x => x.ParameterTypeCode)
                 .Where(x => x.IsActive && (typeId == null || x.ParameterTypeCodeId == typeId))
                 .ToListAsync();
-
-            return codeList;
         }
 
         public async Task<List<UserParameterUser>> GetUserParameterList(Guid userId)
         {
             // All of this user's parameter values are returned, with no IsActive filter.
-            var data = await _context.UserParameterUser.AsQueryable().Where(x => x.UserId == userId).ToListAsync();
-
-
-            return data;
+            return await _context.UserParameterUser.AsQueryable().Where(x => x.UserId == userId).ToListAsync();
         }
         public async Task<UserParameterUser> GetUserParameter(Guid userId,Guid parameterId)
         {
             // FirstOrDefaultAsync gives null when the user has no value stored for this parameter.
-            var data = await _context.UserParameterUser.AsQueryable().FirstOrDefaultAsync(x => x.UserId == userId && x.UserParameterId == parameterId);
-
-
-            return data;
+            return await _context.UserParameterUser.AsQueryable().FirstOrDefaultAsync(x => x.UserId == userId && x.UserParameterId == parameterId);
         }
         public async Task<UserParameter> GetUserParameter(Guid id)
         {
-            var data = await _context.UserParameter.AsQueryable().FirstOrDefaultAsync(x => x.Id == id);
-
-
-            return data;
+            return await _context.UserParameter.AsQueryable().FirstOrDefaultAsync(x => x.Id == id);
         }
 
         public async Task<List<UserParameter>> GetUserParameterList()
         {
-            var data = await _context.UserParameter.AsQueryable().Where(x => x.IsActive).ToListAsync();
-
-
-            return data;
+            return await _context.UserParameter.AsQueryable().Where(x => x.IsActive).ToListAsync();
         }
     }
 }

@@ -37,9 +37,7 @@ public class ReportRepository : RepositoryBase<Report>
             query = query.Where(x => x.IsPublished && (x.AreAllUsersHavePermission || x.Users.Any(y => y.Id == userId)));
         }
 
-        var list = await query.OrderBy(x => x.Name).ToListAsync();
-
-        return list;
+        return await query.OrderBy(x => x.Name).ToListAsync();
     }
 
 
@@ -49,12 +47,11 @@ public class ReportRepository : RepositoryBase<Report>
     /// </summary>
     public async Task<List<Report>> GetLatestN(int n, Guid tenantId)
     {
-        var list = await _context.Report.Include(x => x.Tags).Include(x => x.LastGeneratedByUser)
+        return await _context.Report.Include(x => x.Tags).Include(x => x.LastGeneratedByUser)
             .Where(x =>
             x.IsActive && x.TenantId == tenantId
             && x.LastGenerationDate != null)
             .OrderByDescending(x => x.LastGenerationDate).Take(n).ToListAsync();
-        return list;
     }
 
     public async Task<List<StandartDropdownViewModel>> GetListAsDropdownList(Guid tenantId)
@@ -78,7 +75,7 @@ public class ReportRepository : RepositoryBase<Report>
     public async Task<Report> GetForEdit(Guid id, Guid tenantId)
     {
         // Has no IsActive check, so soft-deleted reports still load for editing.
-        var result = await _context.Report.Include(x => x.AIReport)
+        return await _context.Report.Include(x => x.AIReport)
             .ThenInclude(x => x.DataConnection)
             .ThenInclude(x => x.ConnectionSourceCode)
             .Include("DashboardReport.DashboardSections")
@@ -86,54 +83,49 @@ public class ReportRepository : RepositoryBase<Report>
             .Include(x => x.ReportParameters)
             .Include(x => x.Users)
             .Include(x => x.Tags).FirstOrDefaultAsync(x => x.Id == id && x.TenantId == tenantId);
-        return result;
     }
 
     public async Task<Report> GetWithAllProperties(Guid id, Guid tenantId)
     {
-        var result = await _context.Report.Include(x => x.AIReport)
+        return await _context.Report.Include(x => x.AIReport)
             .Include(x => x.EmailReport)
             .Include("DashboardReport.DashboardSections.ReportComponentTypeCode")
             .Include("ReportParameters.ParameterTypeCode")
             .Include(x => x.Users)
             .Include(x => x.Tags).FirstOrDefaultAsync(x => x.Id == id && x.TenantId == tenantId);
-        return result;
     }
 
     public async Task<Report> GetWithConnection(Guid id, Guid tenantId)
     {
         // Inactive reports give null here, unlike GetForEdit and GetForExport.
-        var result = await _context.Report
+        return await _context.Report
             .Include("DashboardReport.DashboardSections.Connection")
             .FirstOrDefaultAsync(x => x.IsActive && x.Id == id && x.TenantId == tenantId);
-        return result;
     }
 
     public async Task<Report> GetForExport(Guid id, Guid tenantId)
     {
-        var result = await _context.Report.Include(x => x.AIReport)
+        return await _context.Report.Include(x => x.AIReport)
             .Include(x => x.EmailReport)
             .Include("DashboardReport.DashboardSections.ReportComponentTypeCode")
             .Include("ReportParameters.ParameterTypeCode")
             .FirstOrDefaultAsync(x => x.Id == id && x.TenantId == tenantId);
-        return result;
     }
 
     public async Task<Report> GetEmailReport(Guid id, Guid tenantId)
     {
-        var result = await _context.Report.Include(x => x.Users)
+        return await _context.Report.Include(x => x.Users)
             .Include(x => x.EmailReport)
             .Include("ReportParameters.ParameterTypeCode")
             .Include("DashboardReport.DashboardSections.Connection")
             .FirstOrDefaultAsync(x => x.IsActive && x.Id == id && x.TenantId == tenantId);
-        return result;
     }
 
     public async Task<List<Report>> GetUsersAIReports(Guid userId, Guid tenantId, bool isTenantAdmin)
     {
         // Besides report access, the user row itself must be active and in the same tenant for
         // non-admins.
-        var list = await _context.Report
+        return await _context.Report
             .Include(x => x.AIReport).ThenInclude(x => x.AIConnection)
             .Include(x => x.AIReport).ThenInclude(x => x.DataConnection)
             .Where(x => x.IsActive && x.TenantId == tenantId
@@ -141,31 +133,26 @@ public class ReportRepository : RepositoryBase<Report>
             && (isTenantAdmin || (x.IsPublished && (x.AreAllUsersHavePermission || x.Users.Any(y => y.Id == userId && y.IsActive && y.TenantId == tenantId))))
             )
             .ToListAsync();
-        return list;
     }
     public async Task<Report> GetReportRaw(Guid id, Guid tenantId)
     {
         // Loads no navigation properties and ignores IsActive.
-        var result = await _context.Report.FirstOrDefaultAsync(x => x.Id == id && x.TenantId == tenantId);
-        return result;
+        return await _context.Report.FirstOrDefaultAsync(x => x.Id == id && x.TenantId == tenantId);
     }
     public async Task<AIReport> GetAIReportByReportIdRaw(Guid reportId, Guid tenantId)
     {
         // The tenant is checked through the owning Report, because the lookup goes by report id.
-        var result = await _context.AIReport.FirstOrDefaultAsync(x => x.Report.Id == reportId && x.Report.TenantId == tenantId);
-        return result;
+        return await _context.AIReport.FirstOrDefaultAsync(x => x.Report.Id == reportId && x.Report.TenantId == tenantId);
     }
 
     public async Task<DashboardReport> GetDashboardReportByReportIdRaw(Guid reportId, Guid tenantId)
     {
-        var result = await _context.DashboardReport.FirstOrDefaultAsync(x => x.Report.Id == reportId && x.Report.TenantId == tenantId);
-        return result;
+        return await _context.DashboardReport.FirstOrDefaultAsync(x => x.Report.Id == reportId && x.Report.TenantId == tenantId);
     }
 
     public async Task<EmailReport> GetEmailReportByReportIdRaw(Guid reportId, Guid tenantId)
     {
-        var result = await _context.EmailReport.FirstOrDefaultAsync(x => x.Report.Id == reportId && x.Report.TenantId == tenantId);
-        return result;
+        return await _context.EmailReport.FirstOrDefaultAsync(x => x.Report.Id == reportId && x.Report.TenantId == tenantId);
     }
 
 }

@@ -35,8 +35,7 @@ public abstract class RepositoryBase<TEntity> : IRepository<TEntity>
     {
         // FindAsync first checks entities the context already tracks, and only queries the
         // database if none match.
-        var result = await _dbSet.FindAsync(id);
-        return result;
+        return await _dbSet.FindAsync(id);
     }
 
     /// <summary>
@@ -45,8 +44,7 @@ public abstract class RepositoryBase<TEntity> : IRepository<TEntity>
     /// <returns>First Entity</returns>
     public virtual async Task<TEntity> FirstOrDefault()
     {
-        var result = await _dbSet.FirstOrDefaultAsync();
-        return result;
+        return await _dbSet.FirstOrDefaultAsync();
     }
 
     /// <summary>

@@ -14,8 +14,6 @@ public class TagRepository : RepositoryBase<Tag>
     public async Task<List<Tag>> GetList(Guid tenantId)
     {
         // Soft-deleted tags are left out; sorted by name for display.
-        var list = await _context.Tag.Where(x => x.IsActive && x.TenantId == tenantId).OrderBy(x => x.TagName).ToListAsync();
-
-        return list;
+        return await _context.Tag.Where(x => x.IsActive && x.TenantId == tenantId).OrderBy(x => x.TagName).ToListAsync();
     }
 }

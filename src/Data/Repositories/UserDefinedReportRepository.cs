@@ -16,17 +16,14 @@ public class UserDefinedReportRepository : RepositoryBase<UserDefinedReport>
     public async Task<List<UserDefinedReport>> GetList(Guid userId, Guid reportSectionId)
     {
         // Returns only the caller's active reports in that section; no tenant filter applies here.
-        var result = await _context.UserDefinedReport.Where(x => x.IsActive
+        return await _context.UserDefinedReport.Where(x => x.IsActive
         && x.UserId == userId
         && x.ReportSectionId == reportSectionId).ToListAsync();
-
-        return result;
     }
 
     public async Task<UserDefinedReport> Get(Guid id)
     {
         // Neither IsActive nor the owning user is checked, so any caller with an id gets the row.
-        var result = await _context.UserDefinedReport.FirstOrDefaultAsync(x => x.Id == id);
-        return result;
+        return await _context.UserDefinedReport.FirstOrDefaultAsync(x => x.Id == id);
     }
 }
