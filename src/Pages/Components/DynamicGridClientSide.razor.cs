@@ -70,7 +70,7 @@ public class DynamicGridClientSide : ComponentBase, IClientSideGrid
         builder.CloseComponent();
         builder.AddMarkupContent(3, "\r\n\r\n");
         builder.OpenComponent<SfGrid<ExpandoObject>>(4);
-        builder.AddComponentParameter(5, "DataSource", (IEnumerable<ExpandoObject>)Data);
+        builder.AddComponentParameter(5, "DataSource", Data);
         builder.AddComponentParameter(6, "AllowFiltering", AllowFiltering);
         builder.AddComponentParameter(7, "AllowPaging", AllowPaging);
         builder.AddComponentParameter(8, "AllowExcelExport", AllowExport);
@@ -133,7 +133,7 @@ public class DynamicGridClientSide : ComponentBase, IClientSideGrid
                                     {
                                         var aggregate = context as AggregateTemplateContext;
                                         footer.OpenElement(45, "div");
-                                        footer.AddContent(46, (string)A["Total"]);
+                                        footer.AddContent(46, A["Total"]);
                                         footer.AddContent(47, ": ");
                                         footer.AddContent(48, aggregate.Sum);
                                         footer.CloseElement();

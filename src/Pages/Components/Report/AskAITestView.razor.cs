@@ -166,7 +166,7 @@ public class AskAITestView : ComponentBase
         builder.AddComponentParameter(28, "Style", "width:100%;");
         builder.AddComponentParameter(29, "class", "form-select");
         builder.AddComponentParameter(30, "Change", EventCallback.Factory.Create<object>(this, OnSelectReportChanged));
-        builder.AddComponentParameter(31, "Value", (object)SelectedAIReportId);
+        builder.AddComponentParameter(31, "Value", SelectedAIReportId);
         builder.AddComponentParameter(32, "ValueChanged", EventCallback.Factory.Create<Guid?>(this, value => SelectedAIReportId = value));
         builder.AddComponentParameter(33, "ValueExpression", (Expression<Func<Guid?>>)(() => SelectedAIReportId));
         builder.CloseComponent();
@@ -177,7 +177,7 @@ public class AskAITestView : ComponentBase
         builder.AddAttribute(36, "class", "btn btn-light");
         builder.AddAttribute(37, "type", "button");
         builder.AddAttribute(38, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, Send));
-        builder.AddContent(39, (string)A["Send"]);
+        builder.AddContent(39, A["Send"]);
         builder.AddMarkupContent(40, " <i class=\"ph ph-paper-plane-tilt ms-2\"></i>");
         builder.CloseElement();
         builder.CloseElement();
