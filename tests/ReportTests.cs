@@ -158,7 +158,7 @@ public class ReportTests : IClassFixture<BridatecFactory>
 
         using (var context = Rendering.Context(scope, true))
         {
-            var home = context.Render<Bridatec.UI.Pages.AdminIndex>();
+            var home = context.Render<Bridatec.Pages.AdminIndex>();
             home.WaitForAssertion(() => Assert.Equal(2, home.FindAll("form select").Count));
             var countries = home.FindAll("form select")[1];
             countries.Change(countries.QuerySelectorAll("option")[1].GetAttribute("value"));
@@ -167,7 +167,7 @@ public class ReportTests : IClassFixture<BridatecFactory>
         }
         using (var again = Rendering.Context(scope, true))
         {
-            var home = again.Render<Bridatec.UI.Pages.AdminIndex>();
+            var home = again.Render<Bridatec.Pages.AdminIndex>();
             home.WaitForAssertion(() => Assert.Contains("Sales by order", home.Markup), TimeSpan.FromSeconds(10));
             Assert.Empty(home.FindAll("form select"));
         }

@@ -1,10 +1,9 @@
 using Bridatec.Data.ViewModels;
-using Bridatec.Pages;
 using Bridatec.Services;
 using Microsoft.AspNetCore.Components;
 using static Bridatec.Data.Enums.Enums;
 
-namespace Bridatec.UI.Pages;
+namespace Bridatec.Pages;
 
 public partial class AdminIndex
 {

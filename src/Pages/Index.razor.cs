@@ -5,7 +5,6 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.Extensions.Localization;
 using Microsoft.JSInterop;
 using Bridatec.Resources;
-using Bridatec.UI.Pages;
  
 namespace Bridatec.Pages;
 

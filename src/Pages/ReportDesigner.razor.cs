@@ -524,18 +524,18 @@ public class ReportDesigner : ComponentBase
         var dataConnectionModel = await ConnectionService.Get(connection.Id!.Value);
         // A new list rather than Clear(), so the tree receives a new Data reference and rebuilds.
         TableViews = new List<TableView>();
-        var tbllist = await DatabaseReader.ReadTables(dataConnectionModel.ConnectionSourceCodeId!.Value,
+        var tableNames = await DatabaseReader.ReadTables(dataConnectionModel.ConnectionSourceCodeId!.Value,
             dataConnectionModel.ConnectionModel.ConnectionString,
             dataConnectionModel.ConnectionModel.DatabaseName);
 
-        var viewlist = await DatabaseReader.ReadViews(dataConnectionModel.ConnectionSourceCodeId!.Value,
+        var viewNames = await DatabaseReader.ReadViews(dataConnectionModel.ConnectionSourceCodeId!.Value,
             dataConnectionModel.ConnectionModel.ConnectionString,
             dataConnectionModel.ConnectionModel.DatabaseName);
 
         TableViews.Add(new TableView()
-            { TABLE_TYPE = "Tables", TABLES = tbllist.Select(x => new TableItem() { Name = x.Trim(), Type = "Table" }).ToList() });
+            { TABLE_TYPE = "Tables", TABLES = tableNames.Select(x => new TableItem() { Name = x.Trim(), Type = "Table" }).ToList() });
         TableViews.Add(new TableView()
-            { TABLE_TYPE = "Views", TABLES = viewlist.Select(x => new TableItem() { Name = x.Trim(), Type = "View" }).ToList() });
+            { TABLE_TYPE = "Views", TABLES = viewNames.Select(x => new TableItem() { Name = x.Trim(), Type = "View" }).ToList() });
         var newCheckedTableViews = new List<TableItem>();
 
         // Tables and Views are stored as JSON arrays of names, e.g. ["Orders","Customers"]. A

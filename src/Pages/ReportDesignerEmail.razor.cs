@@ -1072,9 +1072,9 @@ namespace Bridatec.Pages
             // The report and its e-mail part are validated separately, and both must pass before
             // the service is called. Any failure shows one generic "fill all required fields"
             // message rather than the individual errors.
-            var result = await new ReportViewModelValidator().ValidateAsync(_selectedReport);
-            var result2 = await new EmailReportViewModelValidator().ValidateAsync(_selectedReport.EmailReport);
-            if (result.IsValid && result2.IsValid)
+            var reportResult = await new ReportViewModelValidator().ValidateAsync(_selectedReport);
+            var emailReportResult = await new EmailReportViewModelValidator().ValidateAsync(_selectedReport.EmailReport);
+            if (reportResult.IsValid && emailReportResult.IsValid)
             {
                 var serviceResult = await ReportService.Save(_selectedReport);
                 if (serviceResult.Status == ServiceResultStatusEnum.Success)

@@ -34,7 +34,7 @@ public class CultureSelector : ComponentBase
         builder.AddAttribute(4, "class", "navbar-nav-link align-items-center rounded-pill p-1");
         builder.AddAttribute(5, "data-bs-toggle", "dropdown");
         // Only the exact name "tr-TR" shows TR; any other culture, "tr" included, shows EN.
-        if (CurrentCulture == "tr-TR")
+        if (CurrentCulture == Constants.Culture_TR)
         {
             builder.AddMarkupContent(6, "<i class=\"text-muted fs-24 align-middle me-1\">TR</i>");
         }
@@ -76,7 +76,7 @@ public class CultureSelector : ComponentBase
 
         if (lang == 0)
         {
-            query = "?culture=" + Uri.EscapeDataString("tr-TR") + "&redirectUrl=" + Uri.EscapeDataString(currentPageUri);
+            query = "?culture=" + Uri.EscapeDataString(Constants.Culture_TR) + "&redirectUrl=" + Uri.EscapeDataString(currentPageUri);
         }
         else
         {

@@ -54,7 +54,7 @@ public class ReportsWidget : ComponentBase
         {
             notAuthorizedBuilder.OpenElement(6, "p");
             // The app-wide localizer supplies this message, not the page's own resource.
-            notAuthorizedBuilder.AddContent(7, (string)A["NotAuthorized"]);
+            notAuthorizedBuilder.AddContent(7, A["NotAuthorized"]);
             notAuthorizedBuilder.CloseElement();
         }));
         builder.CloseComponent();
