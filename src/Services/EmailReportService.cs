@@ -118,9 +118,9 @@ public class EmailReportService : IEmailReportService
         {
             // Any failure is logged against the tenant and then rethrown as a MailingException, so
             // Hangfire records the job as failed and can retry it.
-            var iex = new MailingException(ex.Message, ex);
-            await _bridatecLogger.Log(iex, tenantId, null);
-            throw iex;
+            var mailingException = new MailingException(ex.Message, ex);
+            await _bridatecLogger.Log(mailingException, tenantId, null);
+            throw mailingException;
         }
 
     }
@@ -203,18 +203,18 @@ public class EmailReportService : IEmailReportService
             }
 
 
-            foreach (DataColumn dt in table.Columns)
+            foreach (DataColumn column in table.Columns)
             {
-                if (dt.DataType == typeof(DateTime))
+                if (column.DataType == typeof(DateTime))
                     ws.Column(count).Style.Numberformat.Format = emailReport.ResultDateFormat;
-                else if (dt.DataType.IsNumber() && !string.IsNullOrWhiteSpace(emailReport.ExcelNumberFormat))
+                else if (column.DataType.IsNumber() && !string.IsNullOrWhiteSpace(emailReport.ExcelNumberFormat))
                     ws.Column(count).Style.Numberformat.Format = emailReport.ExcelNumberFormat;
                 // Sums are added only for numeric columns that are named in TotalColumns.
                 // Non-numeric names in that list are ignored.
-                if (dt.DataType.IsNumber() && totalColumns.Contains(dt.ColumnName))
+                if (column.DataType.IsNumber() && totalColumns.Contains(column.ColumnName))
                 {
                     // The brackets let DataTable.Compute accept column names that contain spaces.
-                    ws.Cells[table.Rows.Count + 2, count].Value = table.Compute("Sum([" + dt.ColumnName + "])", string.Empty);
+                    ws.Cells[table.Rows.Count + 2, count].Value = table.Compute("Sum([" + column.ColumnName + "])", string.Empty);
                     ws.Cells[table.Rows.Count + 2, count].Style.Font.Bold = true;
                 }
                 var header = ws.Cells[1, count];

@@ -53,7 +53,7 @@ namespace Bridatec.Services
                 model = _mapper.Map<Tag>(vm);
                 model.TenantId = _identityHandler.GetCurrentTenantId();
             }
-            unitOfWork.ConnectionRepository.AddOrUpdate(model);
+            unitOfWork.TagRepository.AddOrUpdate(model);
 
             await unitOfWork.Commit();
 

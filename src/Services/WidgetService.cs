@@ -54,10 +54,10 @@ public class WidgetService : IWidgetService
         await using var unitOfWork = new UnitOfWorkWrapper(_dbFactory);
 
 
-        var roleId =await (from urle in unitOfWork._context.UserRoles
-                    join rl in unitOfWork._context.Roles on urle.RoleId equals rl.Id
-                    where urle.UserId == userId && rl.Name == roleName
-                    select rl.Id).FirstOrDefaultAsync();
+        var roleId =await (from userRole in unitOfWork._context.UserRoles
+                    join role in unitOfWork._context.Roles on userRole.RoleId equals role.Id
+                    where userRole.UserId == userId && role.Name == roleName
+                    select role.Id).FirstOrDefaultAsync();
         
        
         // No join match yields the default Guid.Empty, so an empty Guid means the user lacks the
@@ -72,10 +72,10 @@ public class WidgetService : IWidgetService
 
         // Type and value must both match exactly; a claim with another value does not grant the
         // feature.
-        var isHaveFeature = await unitOfWork._context.UserClaims
+        var claim = await unitOfWork._context.UserClaims
             .FirstOrDefaultAsync(x => x.UserId == userId && x.ClaimType == claimName && x.ClaimValue == claimValue);
 
-        return isHaveFeature != null;
+        return claim != null;
         
     }
 }

@@ -31,17 +31,17 @@ public class AesEncrypter
 
     public string Decrypt(byte[] cipherBytes)
     {
-        var encrypted = Array.Empty<byte>();
+        var decrypted = Array.Empty<byte>();
         using (var aes = Aes.Create())
         {
             aes.Key = _key;
             aes.Mode = CipherMode.CBC;
             aes.Padding = PaddingMode.PKCS7;
             aes.IV = cipherBytes[..16];
-            using var encryptor = aes.CreateDecryptor();
-            encrypted = encryptor.TransformFinalBlock(cipherBytes, 16, cipherBytes.Length - 16);
+            using var decryptor = aes.CreateDecryptor();
+            decrypted = decryptor.TransformFinalBlock(cipherBytes, 16, cipherBytes.Length - 16);
         }
 
-        return Encoding.Default.GetString(encrypted);
+        return Encoding.Default.GetString(decrypted);
     }
 }

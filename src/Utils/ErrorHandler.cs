@@ -38,7 +38,7 @@ public class ErrorHandler
                     Guid uid;
                     try
                     {
-                        Guid.TryParse(context.User.FindFirstValue("http://schemas.xmlsoap.org/ws/2005/05/identity/claims/nameidentifier"), out uid);
+                        Guid.TryParse(context.User.FindFirstValue(ClaimTypes.NameIdentifier), out uid);
                     }
                     catch (Exception ex)
                     {

@@ -31,7 +31,7 @@ public class IPFilter
 
             if (!singles.Any())
             {
-                context.Response.StatusCode = 403;
+                context.Response.StatusCode = StatusCodes.Status403Forbidden;
                 return;
             }
         }

@@ -57,7 +57,7 @@ public class ShareJob : IShareJob
             DateTime.Now.ToString("yyyyMMddTHHmmssfffZ") + "_" + Guid.NewGuid().ToString("N") + ".xlsx";
         
         
-        emailMessage.Subject = $"Rapor paylaşımı";
+        emailMessage.Subject = "Rapor paylaşımı";
         var body = new System.Text.StringBuilder();
         // Any body already on the message is kept and the greeting is appended after it.
         body.Append(emailMessage.Body);
