@@ -59,7 +59,7 @@ public abstract class RepositoryBase<TEntity> : IRepository<TEntity>
         // Any Id, IsActive or DateCreated set by the caller is overwritten.
         entity.Id = Guid.NewGuid();
         entity.IsActive = true;
-        entity.DateCreated = DateTime.Now;;
+        entity.DateCreated = DateTime.Now;
         _dbSet.Add(entity);
     }
 
