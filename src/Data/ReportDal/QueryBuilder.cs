@@ -123,7 +123,6 @@ public class QueryBuilder
         {
             return this;
         }
-        var _regex = new Regex(@"^[A-Za-z0-9 -]*$");
         _query.Params = new Dictionary<string, object>();
         for (var i = 0; i < parameters.Count; i++)
         {
@@ -414,7 +413,7 @@ public class Query
 
                 foreach (var filter in DynamicQuery.Filters)
                 {
-                    if (filter.Value == null == true)
+                    if (filter.Value == null)
                     {
                         continue;
                     }
