@@ -189,7 +189,9 @@ public class SfGrid<TValue> : ComponentBase, IGridParent
         var (fields, rows) = ExportData();
         using var package = new ExcelPackage();
         var sheet = package.Workbook.Worksheets.Add("Export");
-        sheet.Cells[1, 1].LoadFromArrays(new[] { fields.ToArray<object>() }.Concat(rows));
+        // A grid with no columns (a run that failed or found nothing) gives an empty sheet.
+        if (fields.Count > 0)
+            sheet.Cells[1, 1].LoadFromArrays(new[] { fields.ToArray<object>() }.Concat(rows));
         sheet.Row(1).Style.Font.Bold = true;
         for (var column = 0; column < fields.Count; column++)
             if (rows.Any(row => row[column] is DateTime))

@@ -196,5 +196,14 @@ public class DashboardTests : IClassFixture<BridatecFactory>
         using var db = _factory.CreateContext();
         var section = db.DashboardSection.Single(x => x.DashboardReport.Report.Name == "Bunit dashboard");
         Assert.Equal("select * from customers order by customer_id", section.Query);
+
+        // The header's export after a failed run shows the query's error and the page stays.
+        context.JSInterop.Setup<string>("blazorMonaco.editor.getValue", _ => true).SetResult("select * from no_such_orders");
+        page.FindAll("label").Single(x => x.TextContent == "Excel export").PreviousElementSibling.Change(true);
+        page.FindAll("button").Single(x => x.TextContent.Trim() == "Run query").Click();
+        page.WaitForAssertion(() => Assert.Contains("42P01", page.Markup), TimeSpan.FromSeconds(10));
+        page.WaitForAssertion(() => Assert.False(page.FindAll("button").Single(x => x.TextContent.Trim() == "Run query").HasAttribute("disabled")));
+        page.FindAll("button").Single(x => x.TextContent.Trim() == "Excel export").ClickAsync(new()).GetAwaiter().GetResult();
+        Assert.Contains(scope.ServiceProvider.GetRequiredService<Radzen.NotificationService>().Messages, x => x.Detail.StartsWith("42P01"));
     }
 }

@@ -237,6 +237,19 @@ public partial class DashboardView
         _isReportGenerated = true;
     }
 
+    /// <summary>Downloads the section's rows as a workbook; a query that fails shows its error.</summary>
+    private async Task ExportToExcel(DashboardSectionViewModel section)
+    {
+        try
+        {
+            await DashboardService.ExportToExcel(section, _report.ReportParameters);
+        }
+        catch (Exception ex)
+        {
+            ToastService.ShowError(ex.Message);
+        }
+    }
+
     private async Task Save()
     {
         await SyncEditor();
